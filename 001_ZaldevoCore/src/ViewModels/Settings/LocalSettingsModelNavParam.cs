@@ -1,0 +1,7 @@
+namespace Zaldevo.Core.ViewModels.Settings
+{
+    public class LocalSettingsModelNavParam
+    {
+        public string Url { get; set; }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using MvvmCross;
+using Zaldevo.Core.Proxy;
+using Android.Webkit;
+using System.Net;
+using Cheesebaron.MvxPlugins.Settings;
+using MvvmCross.Logging;
+using RestSharp;
+
+namespace Zaldevo.Droid.Platform
+{
+    public class CookieHelper : ICookieHelper
+    {
+        public void EnsureChannel(string urls)
+        {
+            var cookies = CookieManager.Instance;
+
+            var uri = new Uri(urls);
+            var hostPart = uri.Host.Split('.');
+            var domain = uri.Host;
+            if (hostPart.Length >= 2)
+            {
+                domain = hostPart[hostPart.Length - 2] + "." + hostPart[hostPart.Length - 1];
+            }
+
+            cookies.SetCookie(domain, $"{ChannelCookieName}=1;Domain=.{domain}");
+        }
+
+        public static readonly string ChannelCookieName = "ChannelType";
+
+        public string GetDomain(string url)
+        {
+            var urlParts = new Uri(url).GetLeftPart(UriPartial.Authority).Split('.');
+            if (urlParts.Length > 2)
+                return urlParts[urlParts.Length - 2] + "." + urlParts[urlParts.Length - 1];
+            else
+                return url;
+        }
+
+        public void Sync2Http(String url, String cookiename)
+        {
+            var cookieManager = CookieManager.Instance;
+            var httpcookie = Mvx.IoCProvider.Resolve<IRestClientFactory>().GetCookieContainer();
+            var cookies = cookieManager.GetCookie(url).Split(";");
+
+            foreach (var cookieraw in cookies)
+            {
+                if (cookieraw.Contains(cookiename, StringComparison.OrdinalIgnoreCase))
+                {
+                    var val = cookieraw.Split("=")[1];
+                    httpcookie.SetCookies(new Uri(url), cookieraw);
+                    httpcookie.Add(new Cookie(cookiename, val));
+                    return;
+                }
+            }
+        }
+
+        public void Sync2Http(CookieCollection cookies, String cookiename)
+        {
+            var httpcookie = Mvx.IoCProvider.Resolve<IRestClientFactory>().GetCookieContainer();
+            foreach (System.Net.Cookie cookie in cookies)
+            {
+                if (cookie.Name.Contains(cookiename, StringComparison.OrdinalIgnoreCase))
+                {
+                    httpcookie.Add(cookie);
+                    return;
+                }
+            }
+        }
+
+
+    }
+}
