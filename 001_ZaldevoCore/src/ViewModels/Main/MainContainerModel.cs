@@ -208,7 +208,7 @@ namespace Zaldevo.Core.ViewModels.Main
             }
             else if (vm.MenuActionType == Menu.MenuActionType.Settings)
             {
-                _navigationService.Navigate<Settings.SettingsViewModel>();
+                _navigationService.Navigate<Settings.LocalSettingsViewModel>();
             }
         }
 
@@ -395,7 +395,7 @@ namespace Zaldevo.Core.ViewModels.Main
             var up = _userProfileService.Load(AppSession.Data.SecureId);
             up.IsSubscribed = true;
             _userProfileService.Save(up, AppSession.Data.SecureId);
-            await _navigationService.Navigate<Settings.SettingsViewModel>();
+            await _navigationService.Navigate<Settings.LocalSettingsViewModel>();
         }
 
         private async Task NavigateToMenuAsync()

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zaldevo.Core.Dto;
 using Zaldevo.Core.Service;
-using Zaldevo.Core.ViewModels.Auth;
 using Zaldevo.Core.ViewModels.Main;
 using Zaldevo.Core.ViewModels.Settings;
 using MvvmCross.Commands;
@@ -342,7 +341,7 @@ namespace Zaldevo.Core.ViewModels.Menu
         {
             try
             {
-                await _navigationService.Navigate<SettingsViewModel>();
+                await _navigationService.Navigate<LocalSettingsViewModel>();
             }
             catch (Exception e)
             {

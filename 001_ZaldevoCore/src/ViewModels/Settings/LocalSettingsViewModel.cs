@@ -50,6 +50,15 @@ namespace Zaldevo.Core.ViewModels.Settings
         public MvxAsyncCommand<LiveNotification> SetNotificationCommand { get; private set; }
 
         public MvxAsyncCommand<LiveNotification> GetNotificationCommand { get; private set; }
+        /// <summary>
+        /// The settings page comes from the session's Urls, like every other page.
+        /// </summary>
+        public override void Prepare()
+        {
+            base.Prepare();
+            Url = AppSession.Data?.Urls?.Settings;
+        }
+
         public override void Prepare(LocalSettingsModelNavParam parameter)
         {
             // parameter must not be null.
@@ -73,9 +82,9 @@ namespace Zaldevo.Core.ViewModels.Settings
                 lni.Data = fsi.Data;
                 res.Notifications.Items.Add(lni);
             }
-            var resevent = new EventDetail<LiveGetNotificationResponse>(res);
+            var resevent = new LiveResponseEvent<LiveGetNotificationResponse>(res);
             var ser = JsonConvert.SerializeObject(resevent);
-            // The serialized EventDetail is embedded as a script literal and used as the init
+            // The serialized LiveResponseEvent is embedded as a script literal and used as the init
             // object of a window event. The page listens for this event name.
             string skript = "var p = " + ser + "; var event = new CustomEvent('nortaria.xamarin.getNotificationsResponse', p);  window.dispatchEvent(event);";
 
@@ -98,7 +107,7 @@ namespace Zaldevo.Core.ViewModels.Settings
                         await _settingService.Subscribe(arg.TagValue, AppSession.SecureId, arg.Key1, arg.Key2, arg.Data, arg.TTL);
                     else
                         await _settingService.Unsubscribe(arg.TagValue, AppSession.SecureId);
-                    var resobj = new EventDetail<LiveSetNotificationResponse>(LiveSetNotificationResponse.Ok(ctx));
+                    var resobj = new LiveResponseEvent<LiveSetNotificationResponse>(LiveSetNotificationResponse.Ok(ctx));
                     var ser = JsonConvert.SerializeObject(resobj);
                     // Here the serialized detail is inlined directly as the init object, with the
                     // same shape as the get response.

@@ -140,7 +140,7 @@ namespace Zaldevo.Crre.ViewModels.Menu
                 // A navigation failure is only printed, so a menu tap never faults.
                 try
                 {
-                    await navigationService.Navigate<SettingsViewModel>();
+                    await navigationService.Navigate<LocalSettingsViewModel>();
                 }
                 catch (Exception ex)
                 {

@@ -1,0 +1,10 @@
+namespace Zaldevo.Core
+{
+    /// <summary>
+    /// How a busy indicator covers the screen.
+    /// </summary>
+    public enum MaskType
+    {
+        Clear
+    }
+}

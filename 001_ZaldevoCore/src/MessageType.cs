@@ -1,0 +1,10 @@
+namespace Zaldevo.Core
+{
+    /// <summary>
+    /// Kind of busy indicator a BackgroundActivityMessage asks for.
+    /// </summary>
+    public enum MessageType
+    {
+        Progress
+    }
+}

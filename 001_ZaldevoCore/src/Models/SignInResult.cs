@@ -1,0 +1,26 @@
+using Zaldevo.Core.Dto;
+
+namespace Zaldevo.Core.Models
+{
+    /// <summary>
+    /// Outcome of a sign-in: on failure Message carries the backend's text.
+    /// </summary>
+    public class SignInResult
+    {
+        public bool IsSuccesfull { get; set; }
+
+        public string Message { get; set; }
+
+        public PlayerInfo PlayerInfo { get; set; }
+
+        public static SignInResult Success(PlayerInfo playerInfo)
+        {
+            return new SignInResult { IsSuccesfull = true, PlayerInfo = playerInfo };
+        }
+
+        public static SignInResult Failed(string message)
+        {
+            return new SignInResult { IsSuccesfull = false, Message = message };
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zaldevo.Core
+{
+    /// <summary>
+    /// Soft keyboard state carried by SoftKeyboardMessage.
+    /// </summary>
+    public enum SoftKeyboardState
+    {
+        Show,
+        Hide
+    }
+}
