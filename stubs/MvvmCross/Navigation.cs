@@ -36,7 +36,7 @@ namespace MvvmCross.Navigation
     }
 
     /// <summary>
-    /// Navigate builds the view model (IoC, Prepare, Prepare(param), await Initialize) and shows
+    /// Navigate builds the view model (IoC, Prepare, Prepare(param), Initialize, which goes on in the background) and shows
     /// it through the IMvxViewPresenter resolved at call time; without a presenter it is only
     /// built. Close goes to the presenter; without one the view model is destroyed directly.
     /// </summary>

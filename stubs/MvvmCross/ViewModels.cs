@@ -187,7 +187,7 @@ namespace MvvmCross.ViewModels
     {
         /// <summary>
         /// Constructs the type by constructor injection, reloads savedState when given, calls
-        /// Prepare(), then prepare (e.g. Prepare(parameter)) and awaits Initialize().
+        /// Prepare(), then prepare (e.g. Prepare(parameter)) and starts Initialize().
         /// </summary>
         Task<IMvxViewModel> LoadViewModelAsync(Type viewModelType, IMvxBundle savedState = null, Action<IMvxViewModel> prepare = null);
     }
@@ -202,15 +202,17 @@ namespace MvvmCross.ViewModels
         {
         }
 
-        public async Task<IMvxViewModel> LoadViewModelAsync(Type viewModelType, IMvxBundle savedState = null, Action<IMvxViewModel> prepare = null)
+        public Task<IMvxViewModel> LoadViewModelAsync(Type viewModelType, IMvxBundle savedState = null, Action<IMvxViewModel> prepare = null)
         {
             var viewModel = (IMvxViewModel)Mvx.IoCProvider.IoCConstruct(viewModelType);
             if (savedState != null)
                 viewModel.ReloadState(savedState);
             viewModel.Prepare();
             prepare?.Invoke(viewModel);
-            await viewModel.Initialize();
-            return viewModel;
+            // As in MvvmCross 7, Initialize goes on in the background while the view is shown.
+            _ = viewModel.Initialize().ContinueWith(t => Console.WriteLine("[Error] Initialize: " + t.Exception.GetBaseException()),
+                TaskContinuationOptions.OnlyOnFaulted);
+            return Task.FromResult(viewModel);
         }
     }
 
