@@ -84,7 +84,7 @@ namespace Zaldevo.Droid.Control
 
                     if (result.Status == NetworkServiceStatus.Offline)
                         messenger.Publish(new NetworkStatusMessage(this, result.Status));
-                    else if (result.Status == NetworkServiceStatus.Redirectiong)
+                    else if (result.Status == NetworkServiceStatus.Outage)
                         messenger.Publish(new NetworkStatusMessage(this, result.Status,
                             result.Url));
                 });
@@ -113,12 +113,12 @@ namespace Zaldevo.Droid.Control
                 {
                     var result = await ns.Check();
 
-                    if (result.Status == NetworkServiceStatus.Online)
+                    if (result.Status == NetworkServiceStatus.Available)
                         messenger.Publish(new NetworkStatusMessage(this,
-                            NetworkServiceStatus.OfflineBadResponse));
+                            NetworkServiceStatus.Error));
                     else if (result.Status == NetworkServiceStatus.Offline)
                         messenger.Publish(new NetworkStatusMessage(this, result.Status));
-                    else if (result.Status == NetworkServiceStatus.Redirectiong)
+                    else if (result.Status == NetworkServiceStatus.Outage)
                         messenger.Publish(new NetworkStatusMessage(this, result.Status,
                             result.Url));
                 });
@@ -264,10 +264,10 @@ namespace Zaldevo.Droid.Control
             var interceptor = Mvx.IoCProvider.Resolve<IRequestInterceptor>();
             var result = interceptor.ShouldIntercept(url);
 
-            if (result.Action == ShouldInterceptResult.ResultAction.Cancel)
+            if (result.Action == ShouldInterceptResult.ResultAction.Continue)
                 return base.ShouldOverrideUrlLoading(view, url);
             
-            if(result.Action == ShouldInterceptResult.ResultAction.CancelWithCallback)
+            if(result.Action == ShouldInterceptResult.ResultAction.Handled)
                 return true;
 
             if (WebHybrid != null && WebHybrid.TryGetTarget(out var h))

@@ -2,7 +2,6 @@ using System;
 using Android.Content;
 using Uri = Android.Net.Uri;
 using MvvmCross.Platforms.Android;
-using Zaldevo.Core.Messenger;
 using Zaldevo.Core.Service;
 using Zaldevo.Droid.Control;
 

@@ -68,6 +68,19 @@ namespace Zaldevo.Droid.Platform
             }
         }
 
+        /// <summary>
+        /// Writes each cookie into the web view's store under its own domain and path.
+        /// </summary>
+        public void Sync2Web(CookieCollection cookies)
+        {
+            var cookieManager = CookieManager.Instance;
+            foreach (System.Net.Cookie cookie in cookies)
+            {
+                var host = cookie.Domain.TrimStart('.');
+                var url = (cookie.Secure ? "https://" : "http://") + host + cookie.Path;
+                cookieManager.SetCookie(url, $"{cookie.Name}={cookie.Value}; Domain={cookie.Domain}; Path={cookie.Path}");
+            }
+        }
 
     }
 }

@@ -431,7 +431,9 @@ namespace Zaldevo.Core.ViewModels.Menu
             {
                 // The bonus and balance getters compute from AppSession on each read, so every
                 // dependent binding has to be raised by name.
+                RaisePropertyChanged(() => UserName);
                 RaisePropertyChanged(() => Value);
+                RaisePropertyChanged(() => Currency);
                 RaisePropertyChanged(() => Current);
                 RaisePropertyChanged(() => Total);
                 RaisePropertyChanged(() => Percentage);

@@ -40,13 +40,13 @@ namespace Zaldevo.Droid.Views.Main
             // message is raised.
             _token = ViewModel.MessageInteraction.WeakSubscribe((obj, args) =>
             {
-                if(ViewModel.LoginViewInteractType == LoginViewInteractType.ErrorAlert)
+                if(ViewModel.LoginViewInteractType == LoginViewInteractType.LoginError)
                 {
                     // The alert has an empty title and shows only the view-model message.
                     var alert = new Alert("", ViewModel.Message, true);
                     alert.Show(SupportFragmentManager, "alert");
                 }
-                else if(ViewModel.LoginViewInteractType == LoginViewInteractType.ActivateProgress)
+                else if(ViewModel.LoginViewInteractType == LoginViewInteractType.StartLoginProgerss)
                 {
                     // The progress state changes on the main thread because the message may arrive
                     // from a worker thread.
@@ -58,7 +58,7 @@ namespace Zaldevo.Droid.Views.Main
                         prb.ButtonActivated();
                     });
                 }
-                else if(ViewModel.LoginViewInteractType == LoginViewInteractType.DeactivateProgress)
+                else if(ViewModel.LoginViewInteractType == LoginViewInteractType.StopLoginProgerss)
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
                     {

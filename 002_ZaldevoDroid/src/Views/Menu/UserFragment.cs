@@ -25,8 +25,6 @@ using Zaldevo.Droid.Resources.Strings;
 using Zaldevo.Droid.Views.Helpers;
 using IMenuItem = Android.Views.IMenuItem;
 using Math = System.Math;
-using Zaldevo.Core.Resources.Localization;
-using Zaldevo.Droid.Util;
 
 namespace Zaldevo.Droid.Views.Menu
 {
@@ -87,6 +85,7 @@ namespace Zaldevo.Droid.Views.Menu
             view.SetOnTouchListener(this);
             // The layout root must be a NavigationView; any other root type throws here.
             _navigationView = (NavigationView)view;
+            _navigationView.SetNavigationItemSelectedListener(this);
             _drawerHeaderFrame = view.FindViewById<FrameLayout>(Resource.Id.drawer_header_frame);
 
 
