@@ -1,6 +1,9 @@
+using System.Threading;
+using System.Threading.Tasks;
 using MvvmCross.Logging;
 using RestSharp.Authenticators;
 using Zaldevo.Core.Configuration;
+using Zaldevo.Core.Dto;
 using Zaldevo.Core.Models;
 
 namespace Zaldevo.Core.Proxy
@@ -35,6 +38,20 @@ namespace Zaldevo.Core.Proxy
         {
             var response = Call<bool>(new { username, password });
             return response;
+        }
+
+        /// <summary>
+        /// The player of the session named by token, or of the session cookie when token is null;
+        /// the backend sets the session cookie to that session.
+        /// </summary>
+        public Task<PlayerInfo> ReSignIn(string token, CancellationToken cancellationToken = default)
+        {
+            return CallAsync<PlayerInfo>(new { token }, cancellationToken);
+        }
+
+        public Task<bool> SignOut(CancellationToken cancellationToken = default)
+        {
+            return CallAsync<bool>(null, cancellationToken);
         }
     }
 }

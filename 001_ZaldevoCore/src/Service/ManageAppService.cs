@@ -19,18 +19,16 @@ namespace Zaldevo.Core.Service
     {
         private readonly AppProxy _appProxy;
         private readonly LoginProxy _loginProxy;
-        private readonly UserSessionProxy _sessionProxy;
         private readonly IUserProfileService _profiles;
         private readonly ISettings _settings;
         private readonly IMvxMessenger _messenger;
         private readonly IPropertyReader _propertyReader;
 
-        public ManageAppService(AppProxy appProxy, LoginProxy loginProxy, UserSessionProxy sessionProxy,
+        public ManageAppService(AppProxy appProxy, LoginProxy loginProxy,
             IUserProfileService profiles, ISettings settings, IMvxMessenger messenger, IPropertyReader propertyReader)
         {
             _appProxy = appProxy;
             _loginProxy = loginProxy;
-            _sessionProxy = sessionProxy;
             _profiles = profiles;
             _settings = settings;
             _messenger = messenger;
@@ -87,7 +85,7 @@ namespace Zaldevo.Core.Service
             if (!ok)
                 return SignInResult.Failed(new MvxLanguageBinder("", "").GetText("Error_Ooops"));
 
-            var player = await _sessionProxy.ReSignIn(null).ConfigureAwait(false);
+            var player = await _loginProxy.ReSignIn(null).ConfigureAwait(false);
             AppSession.Data.SignOnTime = DateTime.Now;
             ApplyPlayer(player);
             SaveAll();
@@ -102,7 +100,7 @@ namespace Zaldevo.Core.Service
             PlayerInfo player;
             try
             {
-                player = await _sessionProxy.ReSignIn(token).ConfigureAwait(false);
+                player = await _loginProxy.ReSignIn(token).ConfigureAwait(false);
             }
             catch (ProxyException pe) when (pe.StatusCode == HttpStatusCode.Unauthorized)
             {
@@ -125,7 +123,7 @@ namespace Zaldevo.Core.Service
         {
             try
             {
-                await _sessionProxy.SignOut().ConfigureAwait(false);
+                await _loginProxy.SignOut().ConfigureAwait(false);
             }
             catch (ProxyException)
             {
