@@ -27,7 +27,7 @@ namespace Zaldevo.Droid.Control
             }
 
             // Ignore URL params
-            var firstPart = new System.Uri(requesturl).GetComponents(UriComponents.Scheme | UriComponents.Host | UriComponents.Path, UriFormat.Unescaped);
+            var firstPart = new System.Uri(requesturl).GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped);
 
             if (firstPart.ToLower().EndsWith(".pdf"))
             {

@@ -490,11 +490,8 @@ namespace Zaldevo.Core.ViewModels.Main
             }
             else if (obj.Status == NetworkServiceStatus.Outage)
             {                
-                // Throws if Url is null or not an absolute URI.
-                var current = new Uri(Url);
-
                 // outage path is same as current url or no outage path is present 
-                if (String.IsNullOrEmpty(obj.Url) || UriHelper.CompareUriWithPath(current, new Uri(obj.Url)))                
+                if (String.IsNullOrEmpty(obj.Url) || (Url != null && UriHelper.CompareUriWithPath(new Uri(Url), new Uri(obj.Url))))
                 {
                     Offline = true;
 
@@ -567,6 +564,10 @@ namespace Zaldevo.Core.ViewModels.Main
                 {
                     _log.Error(ex, nameof(OnReload));
                     _logservice.Error(ex);
+                }
+                finally
+                {
+                    Messenger.Publish(new BackgroundActivityMessage(this) { IsActive = false });
                 }
 
             }

@@ -451,6 +451,7 @@ namespace Zaldevo.Core.ViewModels.Menu
             // The footer is rebuilt because its contents can depend on sign-in state.
             FooterMenu = MenuHelper.CreateMenu(AppSession.Data.FooterDefinition, null);
             RaisePropertyChanged(() => IsPlayerInfoVisible);
+            RaisePropertyChanged(() => AccountDetailOpened);
             RaisePropertyChanged(() => Menu);
         }
         public void OnSignOut(UserSignOutMessage sout)
