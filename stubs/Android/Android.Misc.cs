@@ -39,11 +39,13 @@ namespace Android.Graphics
 
     public class Bitmap : Java.Lang.Object
     {
+        // Stand-in only: the resource it was decoded from.
+        public int ResourceId { get; internal set; }
     }
 
     public static class BitmapFactory
     {
-        public static Bitmap DecodeResource(Resources res, int id) => new Bitmap();
+        public static Bitmap DecodeResource(Resources res, int id) => new Bitmap { ResourceId = id };
     }
 }
 

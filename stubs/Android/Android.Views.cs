@@ -70,9 +70,11 @@ public class InflateException(string message, Exception inner = null) : Exceptio
 
 public class MotionEvent : Java.Lang.Object
 {
-    public MotionEventActions ActionMasked { get; }
-    public float GetX() => 0;
-    public float GetY() => 0;
+    private float _x, _y;
+    public MotionEventActions ActionMasked { get; private set; }
+    public float GetX() => _x;
+    public float GetY() => _y;
+    public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new() { ActionMasked = action, _x = x, _y = y };
 }
 
 public interface IViewParent
@@ -183,9 +185,9 @@ public class View(Context context) : Java.Lang.Object
 
     public void SetPadding(int left, int top, int right, int bottom) => (PaddingLeft, PaddingTop, PaddingRight, PaddingBottom) = (left, top, right, bottom);
     public void SetBackgroundResource(int resid) => BackgroundResource = resid;
-    public void SetOnTouchListener(IOnTouchListener l)
-    {
-    }
+    private IOnTouchListener _touchListener;
+    public void SetOnTouchListener(IOnTouchListener l) => _touchListener = l;
+    public virtual bool DispatchTouchEvent(MotionEvent e) => _touchListener?.OnTouch(this, e) == true;
 
     public void RequestLayout() => AndroidDevice.ScheduleLayout();
 

@@ -387,7 +387,10 @@ public class WebView(Context context, IAttributeSet attrs = null) : ViewGroup(co
             : URLUtil.IsNetworkUrl(url) ? null : url == "about:blank" ? null : ClientError.UnsupportedScheme;
         if (error == ClientError.FileNotFound && AppResources.AssetPath(url.Substring(22)) is string path)
             (error, body) = (null, File.ReadAllText(path));
-        if (intercepted == null && URLUtil.IsNetworkUrl(url))
+        // The stand-in device's network reaches this machine only: other hosts are not found.
+        if (intercepted == null && URLUtil.IsNetworkUrl(url) && !new System.Uri(url).IsLoopback)
+            error = ClientError.HostLookup;
+        else if (intercepted == null && URLUtil.IsNetworkUrl(url))
         {
             try
             {

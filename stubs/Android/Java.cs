@@ -68,6 +68,8 @@ namespace Java.Net
         {
             get
             {
+                if (!uri.IsLoopback)
+                    throw new Java.IO.IOException("Host not found: " + uri.Host);
                 try
                 {
                     using var client = new HttpClient(new HttpClientHandler { UseCookies = false });

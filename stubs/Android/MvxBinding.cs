@@ -89,6 +89,7 @@ namespace MvvmCross.Platforms.Android.Binding
         {
             registry.RegisterCustomBindingFactory<View>("Click", view => new MvxViewClickBinding(view));
             registry.RegisterCustomBindingFactory<TextView>("Text", view => new MvxTextViewTextBinding(view));
+            registry.RegisterCustomBindingFactory<View>("Visible", view => new MvxViewVisibleBinding(view));
         }
     }
 }
@@ -131,6 +132,21 @@ namespace MvvmCross.Platforms.Android.Binding.Target
             if (isDisposing && Target != null)
                 Target.Click -= OnClick;
             base.Dispose(isDisposing);
+        }
+    }
+
+    /// <summary>
+    /// View.Visibility from a bool: true shows the view, false makes it Gone.
+    /// </summary>
+    public class MvxViewVisibleBinding : MvxAndroidTargetBinding<View, bool>
+    {
+        public MvxViewVisibleBinding(View view) : base(view)
+        {
+        }
+
+        protected override void SetValueImpl(View target, bool value)
+        {
+            target.Visibility = value ? ViewStates.Visible : ViewStates.Gone;
         }
     }
 

@@ -201,8 +201,10 @@ namespace Backend
                     ctx.Response.StatusCode = 404;
                     return;
                 }
+                var package = Encoding.UTF8.GetBytes($"Zaldevo build {(int?)state.Data["app"]?["latestBuild"]} (stand-in package)\n");
                 ctx.Response.ContentType = "application/vnd.android.package-archive";
-                await ctx.Response.WriteAsync($"Zaldevo build {(int?)state.Data["app"]?["latestBuild"]} (stand-in package)\n");
+                ctx.Response.ContentLength = package.Length;
+                await ctx.Response.Body.WriteAsync(package);
             });
 
             app.MapGet("/", ctx =>
