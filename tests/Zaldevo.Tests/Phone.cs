@@ -21,9 +21,14 @@ namespace Zaldevo.Tests
 
         protected Phone()
         {
-            Backend = BackendHost.Start(5080);
+            Backend = BackendHost.Start(5080, DataFile);
             Boot();
         }
+
+        /// <summary>
+        /// The backend's data file; null = stubs/Backend/data.json.
+        /// </summary>
+        protected virtual string DataFile => null;
 
         /// <summary>
         /// Starts the app as a new process would: static session state gone, the data folder kept.

@@ -1,0 +1,171 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Webkit;
+using Android.Widget;
+using Backend;
+using MvvmCross;
+using MvvmCross.ViewModels;
+using Newtonsoft.Json;
+using Xunit;
+using Zaldevo.Core.Proxy;
+using Zaldevo.Core.Service;
+using Zaldevo.Core.ViewModels.Main;
+using Zaldevo.Droid.Control;
+
+namespace Zaldevo.Tests
+{
+    public class PlatformJobTests : Phone
+    {
+        [Fact]
+        public async Task Responsible_gaming_event_is_recorded_for_the_signed_in_player()
+        {
+            SignIn();
+            var proxy = Mvx.IoCProvider.Resolve<ResponsibleGamingProxy>();
+
+            var result = await proxy.ResponsibleGamingEvent(AppSession.Data.Token, AppSession.SecureId, "en");
+
+            Assert.True(result.IsSuccess);
+            Assert.Equal("Event recorded.", result.Message);
+            Assert.Equal(1, result.EventCount);
+        }
+
+        [Fact]
+        public void Session_is_kept_over_a_restart_and_an_activity_recreation()
+        {
+            SignIn();
+            var token = AppSession.Data.Token;
+            // A new process has no cookies: only the stored session can sign it in.
+            foreach (Cookie cookie in Mvx.IoCProvider.Resolve<IRestClientFactory>().GetCookieContainer().GetAllCookies())
+                cookie.Expired = true;
+            Boot();
+            Assert.True(AppSession.IsRestored);
+            Assert.Contains("\"120.50 EUR\"", Screen);
+
+            var saved = new Bundle();
+            AndroidDevice.RunOnMain(() => typeof(Activity).GetMethod("OnSaveInstanceState", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(AndroidDevice.TopActivity, new object[] { saved }));
+            AppSession.Data = new AppSessionData();
+            var state = JsonConvert.DeserializeObject<Dictionary<string, string>>(saved.GetString("MainContainerViewModel"));
+            Mvx.IoCProvider.IoCConstruct<MainContainerViewModel>().ReloadState(new MvxBundle(state));
+            Assert.Equal("Alice", AppSession.Data.NickName);
+            Assert.Equal(token, AppSession.Data.Token);
+        }
+
+        [Fact]
+        public void Web_view_hands_picked_files_and_keyboard_events_to_the_page_and_shares_cookies()
+        {
+            Assert.True(AndroidDevice.WebView.ShowFileChooser());
+            Assert.Equal(Intent.ActionGetContent, AndroidDevice.SentIntents.Last().Action);
+            var file = Path.Combine(DataFolder, "photo.png");
+            File.WriteAllText(file, "png");
+            Do("pick " + file);
+            Assert.Equal("file://" + file, AndroidDevice.WebView.FileChooserResult.Single().ToString());
+
+            Do("keyboard show 800");
+            Assert.Contains("softKeyboardShown', { detail: { height:800 }", Scripts);
+            Do("keyboard hide");
+            Assert.Contains("softKeyboardHidden', { detail: { height:0 }", Scripts);
+
+            SignIn();
+            var cookies = CookieManager.Instance.GetCookie(Url);
+            Assert.Contains("ChannelType=1", cookies);
+            Assert.Contains("SessionId=" + AppSession.Data.Token, cookies);
+            AndroidDevice.WebView.ClickLink(Url.Replace("hub", "casino"));
+            AndroidDevice.WaitIdle();
+            Assert.Contains("Signed in as Alice", AndroidDevice.WebView.PageContent);
+        }
+
+        [Fact]
+        public void Full_screen_video_shows_refits_on_rotation_and_ends_when_the_page_changes_unless_kept()
+        {
+            var web = (HybridWebView)AndroidDevice.WebView;
+            var decor = AndroidDevice.TopActivity.Window.DecorView;
+            var video = AndroidDevice.RunOnMain(() => new TextView(AndroidDevice.TopActivity) { Text = "video" });
+            var callback = new Hidden();
+            var before = decor.SystemUiVisibility;
+            AndroidDevice.RunOnMain(() => web.ChromeClient.OnShowCustomView(video, callback));
+            Assert.Contains("\"video\"", Do("screen"));
+            var portrait = decor.SystemUiVisibility;
+            Do("rotate");
+            Assert.NotEqual(portrait, decor.SystemUiVisibility);
+
+            web.StartFullScreen(true);
+            AndroidDevice.WebView.ClickLink(Url.Replace("hub", "casino"));
+            Assert.Contains("\"video\"", Do("screen"));
+            Assert.Contains("webkitRequestFullScreen", Scripts);
+
+            web.StartFullScreen(false);
+            AndroidDevice.WebView.ClickLink(Url.Replace("casino", "sport"));
+            Assert.DoesNotContain("\"video\"", Do("screen"));
+            Assert.Equal(1, callback.Count);
+            Assert.Equal(before, decor.SystemUiVisibility);
+        }
+
+        private class Hidden : Java.Lang.Object, WebChromeClient.ICustomViewCallback
+        {
+            public int Count;
+
+            public void OnCustomViewHidden() => Count++;
+        }
+    }
+
+    public class UpdateJobTests : Phone
+    {
+        protected override string DataFile
+        {
+            get
+            {
+                var file = Path.Combine(DataFolder, "backend.json");
+                var data = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(BackendHost).Assembly.Location), "data.json"));
+                File.WriteAllText(file, data.Replace("\"latestBuild\": 1", "\"latestBuild\": 2"));
+                return file;
+            }
+        }
+
+        /// <summary>
+        /// Runs on the main looper's next turn (call on the main thread).
+        /// </summary>
+        private static void Later(System.Action action) => SynchronizationContext.Current.Post(_ => action(), null);
+
+        [Fact]
+        public void Update_downloads_the_new_build_for_the_installer_and_Cancel_stops_it()
+        {
+            Assert.Contains("\"Update\"", Screen);
+            ProgressBar bar = null;
+            AndroidDevice.RunOnMain(() =>
+            {
+                AndroidDevice.Tap("Alert_OKButton");
+                Later(() => bar = AndroidDevice.FindView<ProgressBar>("Alert_ProgressBar"));
+            });
+            Assert.DoesNotContain("== dialog", Do("screen"));
+            Assert.Equal(100, bar.Progress);
+            var intent = AndroidDevice.SentIntents.Single();
+            Assert.Equal("application/vnd.android.package-archive", intent.Type);
+            Assert.Contains("Zaldevo build 2", File.ReadAllText(intent.Data.ToString().Substring(7)));
+
+            Boot();
+            string during = null;
+            AndroidDevice.RunOnMain(() =>
+            {
+                AndroidDevice.Tap("Alert_OKButton");
+                Later(() =>
+                {
+                    during = AndroidDevice.DumpScreen();
+                    AndroidDevice.Tap("Alert_CancelButton");
+                });
+            });
+            Assert.DoesNotContain("== dialog", Do("screen"));
+            Assert.Contains("ProgressBar", during);
+            Assert.Empty(AndroidDevice.SentIntents);
+        }
+    }
+}
