@@ -150,9 +150,9 @@ public static class AndroidDevice
             process.Refresh();
             if (quiet == 1)
                 cpu = process.TotalProcessorTime;
-            else if (quiet >= 10 && (process.TotalProcessorTime - cpu).TotalMilliseconds < 30)
+            else if (quiet >= 20 && (process.TotalProcessorTime - cpu).TotalMilliseconds < 30)
                 return true;
-            else if (quiet >= 10)
+            else if (quiet >= 20)
                 quiet = 0;
         }
         return false;

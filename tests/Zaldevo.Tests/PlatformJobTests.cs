@@ -132,9 +132,16 @@ namespace Zaldevo.Tests
         }
 
         /// <summary>
-        /// Runs on the main looper's next turn (call on the main thread).
+        /// Runs then on the first main looper turn that shows the view (call on the main thread).
         /// </summary>
-        private static void Later(System.Action action) => SynchronizationContext.Current.Post(_ => action(), null);
+        private static void WhenShown(string id, System.Action<Android.Views.View> then, int turns = 500)
+        {
+            var view = AndroidDevice.FindView(id);
+            if (view != null)
+                then(view);
+            else if (turns > 0)
+                SynchronizationContext.Current.Post(_ => WhenShown(id, then, turns - 1), null);
+        }
 
         [Fact]
         public void Update_downloads_the_new_build_for_the_installer_and_Cancel_stops_it()
@@ -144,7 +151,7 @@ namespace Zaldevo.Tests
             AndroidDevice.RunOnMain(() =>
             {
                 AndroidDevice.Tap("Alert_OKButton");
-                Later(() => bar = AndroidDevice.FindView<ProgressBar>("Alert_ProgressBar"));
+                WhenShown("Alert_ProgressBar", v => bar = (ProgressBar)v);
             });
             Assert.DoesNotContain("== dialog", Do("screen"));
             Assert.Equal(100, bar.Progress);
@@ -157,7 +164,7 @@ namespace Zaldevo.Tests
             AndroidDevice.RunOnMain(() =>
             {
                 AndroidDevice.Tap("Alert_OKButton");
-                Later(() =>
+                WhenShown("Alert_ProgressBar", v =>
                 {
                     during = AndroidDevice.DumpScreen();
                     AndroidDevice.Tap("Alert_CancelButton");
