@@ -1,4 +1,4 @@
-// Stand-in for the operator's web backend: the REST endpoints and the pages (list in notes/backend.md).
+// Stand-in for the operator's web backend: the REST endpoints and the pages.
 using System;
 using System.IO;
 using System.Linq;

@@ -75,7 +75,7 @@ namespace Zaldevo.Tests
             Assert.DoesNotContain("#expandableAccountLayout", Do("tap img_drawer_arrow"));
             Assert.Contains("\"7.00\"", Do("tap img_drawer_arrow"));
             var root = ((MainContainerActivity)AndroidDevice.TopActivity).SupportFragmentManager.Fragments.OfType<UserFragment>().Single().View;
-            AndroidDevice.RunOnMain(() => root.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.PointerUp, 5000, 5000, 0)));
+            AndroidDevice.RunOnMain(() => root.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 5000, 5000, 0)));
             Assert.DoesNotContain("Text \"Alice\"", Screen);
         }
 

@@ -411,9 +411,8 @@ namespace Zaldevo.Droid.Views.Menu
 
         public bool OnTouch(View v, MotionEvent evnt)
         {
-            // Only the release of a non-primary finger (PointerUp) is tested here; a plain
-            // single-finger ActionUp does not reach this check.
-            if (evnt.ActionMasked == MotionEventActions.PointerUp && ViewModel.IsFragmentVisible)
+            // The release of the touch (Up) outside the panel hides it.
+            if (evnt.ActionMasked == MotionEventActions.Up && ViewModel.IsFragmentVisible)
             {
                 Rect rect = new Rect(0, 0, 0, 0);
 
