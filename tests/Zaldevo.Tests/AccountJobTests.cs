@@ -19,16 +19,6 @@ namespace Zaldevo.Tests
 
         private static string Subscriptions => Http.GetStringAsync("api/Notification/List?secureId=" + Alice).Result;
 
-        /// <summary>
-        /// Polls the screen for text, as WaitIdle can return before work off the main thread ends.
-        /// </summary>
-        private string Wait(string text)
-        {
-            for (var i = 0; i < 100 && !Screen.Contains(text); i++)
-                Thread.Sleep(50);
-            return Screen;
-        }
-
         private void SignInAndDecline()
         {
             SignIn();

@@ -61,6 +61,16 @@ namespace Zaldevo.Tests
 
         protected string Screen => AndroidDevice.DumpScreen();
 
+        /// <summary>
+        /// Polls the screen for text, as WaitIdle can return before work off the main thread ends.
+        /// </summary>
+        protected string Wait(string text)
+        {
+            for (var i = 0; i < 100 && !Screen.Contains(text); i++)
+                System.Threading.Thread.Sleep(50);
+            return Screen;
+        }
+
         protected string Url => AndroidDevice.WebView?.Url;
 
         protected string Scripts => string.Join("\n", AndroidDevice.WebView?.SentJavaScript ?? Enumerable.Empty<string>());

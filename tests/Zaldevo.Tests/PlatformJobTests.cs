@@ -146,7 +146,7 @@ namespace Zaldevo.Tests
         [Fact]
         public void Update_downloads_the_new_build_for_the_installer_and_Cancel_stops_it()
         {
-            Assert.Contains("\"Update\"", Screen);
+            Assert.Contains("\"Update\"", Wait("\"Update\""));
             ProgressBar bar = null;
             AndroidDevice.RunOnMain(() =>
             {
@@ -160,6 +160,7 @@ namespace Zaldevo.Tests
             Assert.Contains("Zaldevo build 2", File.ReadAllText(intent.Data.ToString().Substring(7)));
 
             Boot();
+            Wait("\"Update\"");
             string during = null;
             AndroidDevice.RunOnMain(() =>
             {
