@@ -363,6 +363,26 @@ public class WebView(Context context, IAttributeSet attrs = null) : ViewGroup(co
         return result?.ToString();
     }
 
+    // Host API: true while the page's video is full screen.
+    public bool VideoFullScreen { get; private set; }
+
+    // Host API: the page's video goes full screen (the engine hands its view to the chrome client) or leaves it.
+    public void SetVideoFullScreen(bool on) => AndroidDevice.RunOnMain(() =>
+    {
+        if (on)
+        {
+            VideoFullScreen = true;
+            WebChromeClient?.OnShowCustomView(new Android.Widget.TextView(Context) { Text = "video" }, new VideoCallback(this));
+        }
+        else if (VideoFullScreen)
+            WebChromeClient?.OnHideCustomView();
+    });
+
+    private sealed class VideoCallback(WebView view) : Java.Lang.Object, WebChromeClient.ICustomViewCallback
+    {
+        public void OnCustomViewHidden() => view.VideoFullScreen = false;
+    }
+
     // Host API: the page asks for a file (input type=file); true when the chrome client shows a chooser.
     public bool ShowFileChooser() => AndroidDevice.RunOnMain(() => WebChromeClient?.OnShowFileChooser(this, new FileCallback(this), new WebChromeClient.FileChooserParams()) == true);
 

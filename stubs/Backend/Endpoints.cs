@@ -238,8 +238,24 @@ namespace Backend
                     await WritePage(ctx, state, null);
                     return;
                 }
-                await WritePage(ctx, state, path);
+                await WritePage(ctx, state, path, SignInFromPage(ctx, state));
             });
+        }
+
+        /// <summary>
+        /// A page asked with the page's sign-in form (username and password sent with GET) opens a
+        /// session for that player; its cookie names the domain, as the operator's site does, so
+        /// the app can hand it on to its REST client. Null when the form was not sent or is wrong.
+        /// </summary>
+        private static string SignInFromPage(HttpContext ctx, BackendState state)
+        {
+            var player = state.PlayerByName((string)ctx.Request.Query["username"]);
+            if (player == null || (string)player["password"] != (string)ctx.Request.Query["password"])
+                return null;
+            var sid = Guid.NewGuid().ToString("N");
+            state.Sessions[sid] = (string)player["username"];
+            ctx.Response.Cookies.Append(BackendState.SessionCookie, sid, new CookieOptions { Path = "/", Domain = ctx.Request.Host.Host, HttpOnly = true });
+            return sid;
         }
 
         private static JsonObject OutageState(HttpContext ctx, BackendState state)
@@ -279,13 +295,13 @@ namespace Backend
 
         /// <summary>
         /// A page from data.json's "pages" (title and body HTML), naming the request's player; a
-        /// null path writes a not-found page.
+        /// null path writes a not-found page. A session just opened counts over the request's.
         /// </summary>
-        private static Task WritePage(HttpContext ctx, BackendState state, string path)
+        private static Task WritePage(HttpContext ctx, BackendState state, string path, string session = null)
         {
             var page = path == null ? null : state.Data["pages"]?[path];
             var title = WebUtility.HtmlEncode((string)page?["title"] ?? "Not found");
-            var player = state.PlayerOf(state.SessionOf(ctx.Request));
+            var player = state.PlayerOf(session ?? state.SessionOf(ctx.Request));
             var who = player == null ? "Not signed in" : "Signed in as " + WebUtility.HtmlEncode((string)player["nickName"]);
             ctx.Response.ContentType = "text/html; charset=utf-8";
             return ctx.Response.WriteAsync(

@@ -12,7 +12,7 @@ namespace Zaldevo.Device
     {
         private const string Help =
             "commands: screen | tap <id or text> | item <listId> <group> [<child>] | nav <itemId> | type <id> <text> | back | " +
-            "drawer left|right | page <method> <json> | push key=value ... | push-notification <title>|<body> | " +
+            "drawer left|right | page <method> <json> | link <url> | fullscreen on|off | push key=value ... | push-notification <title>|<body> | " +
             "notification <n> | token <value> | rotate | keyboard show|hide <height> | pick <file> | quit";
 
         public static int Main(string[] args)
@@ -74,6 +74,12 @@ namespace Zaldevo.Device
                     break;
                 case "page":
                     Console.WriteLine(AndroidDevice.CallJavascriptInterface("JSInterface", parts[1], rest.Substring(parts[1].Length).TrimStart()));
+                    break;
+                case "link":
+                    AndroidDevice.WebView.ClickLink(new Uri(new Uri(AndroidDevice.WebView.Url), rest).ToString());
+                    break;
+                case "fullscreen":
+                    AndroidDevice.WebView.SetVideoFullScreen(parts[1] == "on");
                     break;
                 case "push":
                     AndroidDevice.DeliverPush(parts.Skip(1).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : string.Empty));

@@ -75,13 +75,13 @@ namespace Zaldevo.Tests
             Do("keyboard hide");
             Assert.Contains("softKeyboardHidden', { detail: { height:0 }", Scripts);
 
-            SignIn();
+            // The player signs in on the page: the app takes the page's session for its REST client.
+            Assert.Contains("Signed in as Alice", Do("link /hub.html?username=alice&password=secret") + AndroidDevice.WebView.PageContent);
+            Do("page setPlayerData {\"playerData\":{\"secureId\":\"4b7d2c1e-8a3f-4e65-9d10-2f6c8b1a7e01\",\"isSignedIn\":true,\"nickName\":\"Alice\"}}");
+            Assert.Contains("\"120.50 EUR\"", Wait("\"120.50 EUR\""));
             var cookies = CookieManager.Instance.GetCookie(Url);
             Assert.Contains("ChannelType=1", cookies);
             Assert.Contains("SessionId=" + AppSession.Data.Token, cookies);
-            AndroidDevice.WebView.ClickLink(Url.Replace("hub", "casino"));
-            AndroidDevice.WaitIdle();
-            Assert.Contains("Signed in as Alice", AndroidDevice.WebView.PageContent);
         }
 
         [Fact]
@@ -89,32 +89,22 @@ namespace Zaldevo.Tests
         {
             var web = (HybridWebView)AndroidDevice.WebView;
             var decor = AndroidDevice.TopActivity.Window.DecorView;
-            var video = AndroidDevice.RunOnMain(() => new TextView(AndroidDevice.TopActivity) { Text = "video" });
-            var callback = new Hidden();
             var before = decor.SystemUiVisibility;
-            AndroidDevice.RunOnMain(() => web.ChromeClient.OnShowCustomView(video, callback));
-            Assert.Contains("\"video\"", Do("screen"));
+            Assert.Contains("\"video\"", Do("fullscreen on"));
             var portrait = decor.SystemUiVisibility;
             Do("rotate");
             Assert.NotEqual(portrait, decor.SystemUiVisibility);
+            Assert.DoesNotContain("\"video\"", Do("fullscreen off"));
+            Assert.Equal(before, decor.SystemUiVisibility);
 
+            Do("fullscreen on");
             web.StartFullScreen(true);
-            AndroidDevice.WebView.ClickLink(Url.Replace("hub", "casino"));
-            Assert.Contains("\"video\"", Do("screen"));
+            Assert.Contains("\"video\"", Do("link /casino.html"));
             Assert.Contains("webkitRequestFullScreen", Scripts);
 
             web.StartFullScreen(false);
-            AndroidDevice.WebView.ClickLink(Url.Replace("casino", "sport"));
-            Assert.DoesNotContain("\"video\"", Do("screen"));
-            Assert.Equal(1, callback.Count);
-            Assert.Equal(before, decor.SystemUiVisibility);
-        }
-
-        private class Hidden : Java.Lang.Object, WebChromeClient.ICustomViewCallback
-        {
-            public int Count;
-
-            public void OnCustomViewHidden() => Count++;
+            Assert.DoesNotContain("\"video\"", Do("link /sport.html"));
+            Assert.False(web.VideoFullScreen);
         }
     }
 
