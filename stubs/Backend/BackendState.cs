@@ -58,6 +58,15 @@ namespace Backend
             return FindPlayer(p => string.Equals((string)p["username"], username, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// The player with that username and password, else null.
+        /// </summary>
+        public JsonObject PlayerByLogin(string username, string password)
+        {
+            var player = PlayerByName(username);
+            return player != null && (string)player["password"] == password ? player : null;
+        }
+
         public JsonObject PlayerBySecureId(string secureId)
         {
             return FindPlayer(p => string.Equals((string)p["secureId"], secureId, StringComparison.OrdinalIgnoreCase));

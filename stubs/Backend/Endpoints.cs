@@ -38,15 +38,13 @@ namespace Backend
             app.MapPost("/api/User/Login", async ctx =>
             {
                 var body = await ReadBody(ctx.Request);
-                var player = state.PlayerByName((string)body["username"]);
-                if (player == null || (string)player["password"] != (string)body["password"])
+                var player = state.PlayerByLogin((string)body["username"], (string)body["password"]);
+                if (player == null)
                 {
                     await Json(ctx, Message(state.Text("loginFailed", "Wrong username or password.")), 401);
                     return;
                 }
-                var sid = Guid.NewGuid().ToString("N");
-                state.Sessions[sid] = (string)player["username"];
-                SetSession(ctx, sid);
+                OpenSession(ctx, state, player);
                 await Json(ctx, JsonValue.Create(true));
             });
 
@@ -238,24 +236,12 @@ namespace Backend
                     await WritePage(ctx, state, null);
                     return;
                 }
-                await WritePage(ctx, state, path, SignInFromPage(ctx, state));
+                // The page's sign-in form (username and password sent with GET) opens a session whose
+                // cookie names the domain, as the operator's site does, so the app can hand it on
+                // to its REST client.
+                var player = state.PlayerByLogin((string)ctx.Request.Query["username"], (string)ctx.Request.Query["password"]);
+                await WritePage(ctx, state, path, player == null ? null : OpenSession(ctx, state, player, ctx.Request.Host.Host));
             });
-        }
-
-        /// <summary>
-        /// A page asked with the page's sign-in form (username and password sent with GET) opens a
-        /// session for that player; its cookie names the domain, as the operator's site does, so
-        /// the app can hand it on to its REST client. Null when the form was not sent or is wrong.
-        /// </summary>
-        private static string SignInFromPage(HttpContext ctx, BackendState state)
-        {
-            var player = state.PlayerByName((string)ctx.Request.Query["username"]);
-            if (player == null || (string)player["password"] != (string)ctx.Request.Query["password"])
-                return null;
-            var sid = Guid.NewGuid().ToString("N");
-            state.Sessions[sid] = (string)player["username"];
-            ctx.Response.Cookies.Append(BackendState.SessionCookie, sid, new CookieOptions { Path = "/", Domain = ctx.Request.Host.Host, HttpOnly = true });
-            return sid;
         }
 
         private static JsonObject OutageState(HttpContext ctx, BackendState state)
@@ -272,9 +258,20 @@ namespace Backend
             return new JsonObject { ["message"] = text };
         }
 
-        private static void SetSession(HttpContext ctx, string sessionId)
+        /// <summary>
+        /// A new session for the player, with its cookie (for domain when given, else the host only).
+        /// </summary>
+        private static string OpenSession(HttpContext ctx, BackendState state, JsonObject player, string domain = null)
         {
-            ctx.Response.Cookies.Append(BackendState.SessionCookie, sessionId, new CookieOptions { Path = "/", HttpOnly = true });
+            var sid = Guid.NewGuid().ToString("N");
+            state.Sessions[sid] = (string)player["username"];
+            SetSession(ctx, sid, domain);
+            return sid;
+        }
+
+        private static void SetSession(HttpContext ctx, string sessionId, string domain = null)
+        {
+            ctx.Response.Cookies.Append(BackendState.SessionCookie, sessionId, new CookieOptions { Path = "/", Domain = domain, HttpOnly = true });
         }
 
         private static async Task<JsonObject> ReadBody(HttpRequest request)

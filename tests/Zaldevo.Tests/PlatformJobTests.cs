@@ -76,7 +76,8 @@ namespace Zaldevo.Tests
             Assert.Contains("softKeyboardHidden', { detail: { height:0 }", Scripts);
 
             // The player signs in on the page: the app takes the page's session for its REST client.
-            Assert.Contains("Signed in as Alice", Do("link /hub.html?username=alice&password=secret") + AndroidDevice.WebView.PageContent);
+            Do("link /hub.html?username=alice&password=secret");
+            Assert.Contains("Signed in as Alice", AndroidDevice.WebView.PageContent);
             Do("page setPlayerData {\"playerData\":{\"secureId\":\"4b7d2c1e-8a3f-4e65-9d10-2f6c8b1a7e01\",\"isSignedIn\":true,\"nickName\":\"Alice\"}}");
             Assert.Contains("\"120.50 EUR\"", Wait("\"120.50 EUR\""));
             var cookies = CookieManager.Instance.GetCookie(Url);
