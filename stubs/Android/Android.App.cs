@@ -223,11 +223,37 @@ public enum PendingIntentFlags
     Immutable = 0x4000000,
 }
 
+// Android keeps one PendingIntent per request code and intent, extras aside: asking again gives the
+// kept one with its first extras unless UpdateCurrent; a OneShot one is dropped once sent.
 public class PendingIntent : Java.Lang.Object
 {
+    internal static readonly System.Collections.Generic.List<PendingIntent> Kept = new();
     private Intent _intent;
+    private int _requestCode;
+    private bool _oneShot;
 
-    public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { _intent = intent };
+    public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+    {
+        lock (Kept)
+        {
+            var kept = Kept.Find(p => p._requestCode == requestCode && p._intent.ComponentType == intent.ComponentType
+                && p._intent.Action == intent.Action && p._intent.Data?.ToString() == intent.Data?.ToString() && p._intent.Type == intent.Type);
+            if (kept == null)
+                Kept.Add(kept = new PendingIntent { _requestCode = requestCode, _intent = intent, _oneShot = flags.HasFlag(PendingIntentFlags.OneShot) });
+            else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                kept._intent = intent;
+            return kept;
+        }
+    }
 
-    public void Send() => AndroidDevice.Start(_intent, null, -1);
+    // A OneShot intent sent before sends nothing.
+    public void Send()
+    {
+        lock (Kept)
+        {
+            if (_oneShot && !Kept.Remove(this))
+                return;
+        }
+        AndroidDevice.Start(_intent, null, -1);
+    }
 }

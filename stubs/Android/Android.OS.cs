@@ -23,7 +23,7 @@ public class Bundle : Java.Lang.Object
     public string GetString(string key) => ContainsKey(key) ? Values[key] as string : null;
     public void PutBundle(string key, Bundle value) => Values[key] = value;
     public Bundle GetBundle(string key) => ContainsKey(key) ? Values[key] as Bundle : null;
-    public override string ToString() => "Bundle[" + string.Join(", ", Values.Select(kv => kv.Key + "=" + kv.Value)) + "]";
+    public override string ToString() => "Bundle[" + string.Join(", ", Values.Select(kv => kv.Key + "=" + (kv.Value is string[] a ? "[" + string.Join(", ", a) + "]" : kv.Value))) + "]";
 }
 
 public enum BuildVersionCodes

@@ -121,7 +121,7 @@ public static class AndroidDevice
             }));
             Looper.MainLooper.Quit();
         }
-        foreach (var list in new System.Collections.IList[] { _stack, _dialogs, _sent, _results, _notifications, _errors, _log })
+        foreach (var list in new System.Collections.IList[] { _stack, _dialogs, _sent, _results, _notifications, _errors, _log, PendingIntent.Kept })
         {
             lock (list)
                 list.Clear();
@@ -280,8 +280,16 @@ public static class AndroidDevice
     // The other app in front (file picker...) answers; a waiting StartActivityForResult gets it.
     public static void AnswerActivityResult(Result result, Intent data) => RunOnMain(() => ReturnFromOtherApp(result, data));
 
-    // Picks a file in the file picker in front.
-    public static void PickFile(string path) => AnswerActivityResult(Result.Ok, new Intent().SetData(Android.Net.Uri.Parse("file://" + Path.GetFullPath(path))));
+    // Picks a file in the file picker in front, which lists only files of the type it was asked for.
+    public static void PickFile(string path) => RunOnMain(() =>
+    {
+        var want = (ForegroundIntent?.Type ?? "*/*").Split('/');
+        var type = (MimeTypeMap.Singleton.GetMimeTypeFromExtension(MimeTypeMap.GetFileExtensionFromUrl("/" + Path.GetFileName(path))) ?? "application/octet-stream").Split('/');
+        if (want.Length == 2 && (want[0] == "*" || want[0] == type[0]) && (want[1] == "*" || want[1] == type[1]))
+            ReturnFromOtherApp(Result.Ok, new Intent().SetData(Android.Net.Uri.Parse("file://" + Path.GetFullPath(path))));
+        else
+            ReturnFromOtherApp(Result.Canceled, null);
+    });
 
     private static void ReturnFromOtherApp(Result result, Intent data)
     {

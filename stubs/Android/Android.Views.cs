@@ -121,12 +121,12 @@ internal class MenuItem : Java.Lang.Object, IMenuItem
     public string Title { get; set; }
 }
 
-public class WindowInsets : Java.Lang.Object
+public class WindowInsets(int left, int top, int right, int bottom) : Java.Lang.Object
 {
-    public int StableInsetLeft { get; }
-    public int StableInsetTop { get; }
-    public int StableInsetRight { get; }
-    public int StableInsetBottom { get; }
+    public int StableInsetLeft { get; } = left;
+    public int StableInsetTop { get; } = top;
+    public int StableInsetRight { get; } = right;
+    public int StableInsetBottom { get; } = bottom;
 }
 
 // A view: a node of the tree with the state the app sets and reads; nothing is drawn.
@@ -191,9 +191,9 @@ public class View(Context context) : Java.Lang.Object
 
     public void RequestLayout() => AndroidDevice.ScheduleLayout();
 
-    public void SetOnApplyWindowInsetsListener(IOnApplyWindowInsetsListener l)
-    {
-    }
+    private IOnApplyWindowInsetsListener _insetsListener;
+    public void SetOnApplyWindowInsetsListener(IOnApplyWindowInsetsListener l) => _insetsListener = l;
+    internal void ApplyInsets(WindowInsets insets) => _insetsListener?.OnApplyWindowInsets(this, insets);
 
     public void Invalidate()
     {
@@ -396,6 +396,9 @@ public class Window : Java.Lang.Object
     {
         ((DecorView)DecorView).KeyboardInset = keyboard;
         DecorView.Layout(0, 0, width, height);
+        // Each layout pass hands the status bar's inset to the views that listen for insets.
+        foreach (var v in DecorView.Descendants().ToList())
+            v.ApplyInsets(new WindowInsets(0, AndroidDevice.StatusBarHeight, 0, 0));
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Java.* bindings of Mono.Android (Java.Lang, Java.IO, Java.Net, Java.Interop):
-// plain .NET classes; URLConnection does a real HTTP GET.
+// plain .NET classes; URLConnection does a real HTTP GET and holds no connection after it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -58,7 +58,7 @@ namespace Java.Net
     {
         private readonly System.Uri _uri = System.Uri.TryCreate(spec, UriKind.Absolute, out var u) ? u : throw new MalformedURLException("no protocol: " + spec);
 
-        public URLConnection OpenConnection() => new URLConnection(_uri);
+        public URLConnection OpenConnection() => new HttpURLConnection(_uri);
     }
 
     // Connects with a GET when HeaderFields is read, following redirects as Java does.
@@ -81,6 +81,13 @@ namespace Java.Net
                     throw new Java.IO.IOException(e.Message, e);
                 }
             }
+        }
+    }
+
+    public class HttpURLConnection(System.Uri uri) : URLConnection(uri)
+    {
+        public void Disconnect()
+        {
         }
     }
 }

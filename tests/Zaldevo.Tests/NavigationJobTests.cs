@@ -49,7 +49,7 @@ namespace Zaldevo.Tests
             Do("tap Not now", "drawer left", "tap btnDeposit");
             Assert.EndsWith("/deposit.html", Url);
             Do("drawer left", "tap btnPayment");
-            Assert.EndsWith("/transfer.html", Url);
+            Assert.EndsWith("/withdraw.html", Url);
             menu = Do("drawer left");
             Assert.Contains("Text \"120.50\"", menu);
             Assert.DoesNotContain("Text \"120.50\"", Do("tap imgEye"));
@@ -138,6 +138,8 @@ namespace Zaldevo.Tests
             var (id, n) = AndroidDevice.Notifications.Single();
             Assert.Equal(Resource.Drawable.NotificationCasinoIcon, n.LargeIcon.ResourceId);
             Assert.Contains("notification " + (id + 1) + ": \"Hi\" \"There\"", Do("push-notification Hi|There"));
+            Do("push Subject=Bonus MessageUrl=" + Root + "bonuses.html", "notification " + (id + 2));
+            Assert.EndsWith("/bonuses.html", Url);
             Do("notification " + id);
             Assert.EndsWith("/casino.html", Url);
 
@@ -167,7 +169,8 @@ namespace Zaldevo.Tests
             Assert.Equal(ShouldInterceptResult.ResultAction.Handled, Run("tel:0800123456"));
             Assert.Contains("act=android.intent.action.DIAL dat=tel:0800123456", Sent);
             Assert.Equal(ShouldInterceptResult.ResultAction.Handled, Run("mailto:support@example.org?subject=Hi"));
-            Assert.Contains("dat=mailto:support@example.org ", Sent);
+            Assert.Contains("act=android.intent.action.SEND ", Sent);
+            Assert.Contains("android.intent.extra.EMAIL=[support@example.org]", Sent);
             Assert.Equal(ShouldInterceptResult.ResultAction.Continue, Run(Root + "hub.html?pdf=1"));
             Assert.Equal(ShouldInterceptResult.ResultAction.Continue, Run(null));
         }

@@ -20,6 +20,7 @@ using Zaldevo.Core.Proxy;
 using Zaldevo.Core.Service;
 using Zaldevo.Core.ViewModels.Main;
 using Zaldevo.Droid.Control;
+using Zaldevo.Droid.Views.Main;
 
 namespace Zaldevo.Tests
 {
@@ -58,6 +59,21 @@ namespace Zaldevo.Tests
             Mvx.IoCProvider.IoCConstruct<MainContainerViewModel>().ReloadState(new MvxBundle(state));
             Assert.Equal("Alice", AppSession.Data.NickName);
             Assert.Equal(token, AppSession.Data.Token);
+
+            // An alert that Android restores has no command: OK only closes it.
+            AndroidDevice.RunOnMain(() => new Alert().Show(((MainContainerActivity)AndroidDevice.TopActivity).SupportFragmentManager, "restored"));
+            Assert.DoesNotContain("\"OK\"", Do("tap Alert_OKButton"));
+        }
+
+        private sealed class Location : Java.Lang.Object, GeolocationPermissions.ICallback
+        {
+            public readonly List<string> Granted = new List<string>();
+
+            public void Invoke(string origin, bool allow, bool retain)
+            {
+                if (allow || retain)
+                    Granted.Add(origin);
+            }
         }
 
         [Fact]
@@ -83,6 +99,23 @@ namespace Zaldevo.Tests
             var cookies = CookieManager.Instance.GetCookie(Url);
             Assert.Contains("ChannelType=1", cookies);
             Assert.Contains("SessionId=" + AppSession.Data.Token, cookies);
+            // The session also reaches the REST client by the page's URL; a URL with no cookies hands on nothing.
+            var jar = Mvx.IoCProvider.Resolve<IRestClientFactory>().GetCookieContainer();
+            foreach (Cookie cookie in jar.GetAllCookies())
+                cookie.Expired = true;
+            var helper = Mvx.IoCProvider.Resolve<ICookieHelper>();
+            helper.Sync2Http("http://localhost:5080/hub.html", "SessionId");
+            helper.Sync2Http(Url, "SessionId");
+            Assert.Equal(AppSession.Data.Token, jar.GetCookies(new System.Uri(Url))["SessionId"]?.Value);
+
+            // Only the app's own pages get the device location.
+            var location = new Location();
+            AndroidDevice.RunOnMain(() =>
+            {
+                AndroidDevice.WebView.WebChromeClient.OnGeolocationPermissionsShowPrompt("http://127.0.0.1:5080/", location);
+                AndroidDevice.WebView.WebChromeClient.OnGeolocationPermissionsShowPrompt("https://example.org/", location);
+            });
+            Assert.Equal(new[] { "http://127.0.0.1:5080/" }, location.Granted);
         }
 
         [Fact]
@@ -95,6 +128,7 @@ namespace Zaldevo.Tests
             var portrait = decor.SystemUiVisibility;
             Do("rotate");
             Assert.NotEqual(portrait, decor.SystemUiVisibility);
+            Assert.Equal(AndroidDevice.StatusBarHeight, AndroidDevice.FindViews<TextView>().Single(v => v.Text == "video").PaddingTop);
             Assert.DoesNotContain("\"video\"", Do("fullscreen off"));
             Assert.Equal(before, decor.SystemUiVisibility);
 

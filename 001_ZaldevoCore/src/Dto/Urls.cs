@@ -16,8 +16,6 @@ namespace Zaldevo.Core.Dto
 
         public string Withdraw { get; set; }
 
-        public string Transfer { get; set; }
-
         public string Deposit { get; set; }
 
         public string Settings { get; set; }

@@ -107,6 +107,16 @@ namespace Zaldevo.Droid.Control
                 this.VM.Cancel.Execute();
         }
 
+        /// <summary>
+        /// The style takes effect only when set before the dialog is created.
+        /// </summary>
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            SetStyle(DialogFragment.StyleNoFrame, Android.Resource.Style.Theme);
+        }
+
         public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
         {
             Dialog.Window.RequestFeature(Android.Views.WindowFeatures.NoTitle);
@@ -157,18 +167,16 @@ namespace Zaldevo.Droid.Control
             Dialog.Window.SetLayout(WindowManagerLayoutParams.WrapContent,WindowManagerLayoutParams.WrapContent);
             Dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
 
-            SetStyle(DialogFragment.StyleNoFrame, Android.Resource.Style.Theme);
-
             base.OnResume();
         }
 
         /// <summary>
-        /// OK runs the command and then dismisses. The default command has already dismissed, so
-        /// Dismiss runs twice.
+        /// OK runs the command, if any, and then dismisses. The default command has already
+        /// dismissed, so Dismiss runs twice.
         /// </summary>
         private void OKButtonClick(object sender, EventArgs e)
         {
-            this.VM.Ok.Execute();
+            this.VM.Ok?.Execute();
 
             Dismiss();
         }
@@ -193,8 +201,10 @@ namespace Zaldevo.Droid.Control
 
             if (disposing)
             {
-                _okbutton.Click -= OKButtonClick;
-                _cancelbutton.Click -= CancelButtonClick;
+                if (_okbutton != null)
+                    _okbutton.Click -= OKButtonClick;
+                if (_cancelbutton != null)
+                    _cancelbutton.Click -= CancelButtonClick;
 
                 this.VM.Ok = null;
                 this.VM.Dissmissed = true;

@@ -86,7 +86,7 @@ namespace Zaldevo.Droid.Control
                 {
                     _label.SetTextSize(Android.Util.ComplexUnitType.Sp, 9);
                 }
-                else if (_value < max2)
+                else if (_value <= max2)
                 {
                     th = Math.Truncate(th);
                     _label.SetTextSize(Android.Util.ComplexUnitType.Sp, 8);

@@ -25,7 +25,7 @@ namespace Zaldevo.Droid.Control
         public WindowInsets OnApplyWindowInsets(View v, WindowInsets insets)
         {
             int l = insets.StableInsetLeft, t = insets.StableInsetTop, r = insets.StableInsetRight, b = insets.StableInsetBottom;
-            v.SetPadding(v.PaddingLeft + l, v.PaddingTop + t, v.PaddingRight + r, v.PaddingBottom + b);
+            v.SetPadding(l, t, r, b);
             return insets;
         }
     }
@@ -48,7 +48,8 @@ namespace Zaldevo.Droid.Control
 
         public override void OnGeolocationPermissionsShowPrompt(string origin, GeolocationPermissions.ICallback callback)
         {
-            callback.Invoke(origin, true, false);
+            // Only pages of the app's own domains get the location.
+            callback.Invoke(origin, !Mvx.IoCProvider.Resolve<IDomainFilter>().CheckDomain(origin), false);
         }
 
         public override void OnHideCustomView()
@@ -75,6 +76,7 @@ namespace Zaldevo.Droid.Control
         {
             if (mCustomView != null)
             {
+                paramCustomViewCallback.OnCustomViewHidden();
                 OnHideCustomView();
                 return;
             }
@@ -170,7 +172,7 @@ namespace Zaldevo.Droid.Control
             try
             {    
                 intent.SetAction(Intent.ActionGetContent);
-                intent.SetType("image/*,video/*,audio/*,file/*");
+                intent.SetType("*/*");
                 activity.StartActivityForResult(intent,
                     MainContainerActivity.REQUEST_SELECT_FILE);
             }

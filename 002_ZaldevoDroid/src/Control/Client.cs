@@ -94,8 +94,8 @@ namespace Zaldevo.Droid.Control
                 var isGet = "GET".Equals(request.Method, StringComparison.InvariantCultureIgnoreCase);
                 if (request.IsForMainFrame && isGet)
                 {
-                    IsMainRequest(request);
-                    messenger.Publish(new NetworkStatusMessage(this, NetworkServiceStatus.Offline));
+                    if (IsMainRequest(request))
+                        messenger.Publish(new NetworkStatusMessage(this, NetworkServiceStatus.Offline));
                 }
             }
         }
@@ -105,7 +105,7 @@ namespace Zaldevo.Droid.Control
         {
             base.OnReceivedHttpError(view, request, errorResponse);
             var isGet = "GET".Equals(request.Method, StringComparison.InvariantCultureIgnoreCase);
-            if (errorResponse.StatusCode > 400 && request.IsForMainFrame && isGet && IsMainRequest(request))
+            if (errorResponse.StatusCode >= 400 && request.IsForMainFrame && isGet && IsMainRequest(request))
             {
                 var ns = Mvx.IoCProvider.Resolve<INetworkService>();
                 var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
@@ -173,9 +173,10 @@ namespace Zaldevo.Droid.Control
 
         private WebResourceResponse executeRequest(string url)
         {
+            URLConnection httpConnection = null;
             try
             {
-                var httpConnection = new URL(url).OpenConnection();
+                httpConnection = new URL(url).OpenConnection();
                 
                 if (!httpConnection.HeaderFields.ContainsKey("Set-Cookie"))
                     return null;
@@ -199,6 +200,10 @@ namespace Zaldevo.Droid.Control
             catch (Java.IO.IOException e)
             {
                 e.PrintStackTrace();
+            }
+            finally
+            {
+                (httpConnection as HttpURLConnection)?.Disconnect();
             }
      
             return null;

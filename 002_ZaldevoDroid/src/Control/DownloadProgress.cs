@@ -47,6 +47,16 @@ namespace Zaldevo.Droid.Control
             }
         }
 
+        /// <summary>
+        /// The style takes effect only when set before the dialog is created.
+        /// </summary>
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            SetStyle(DialogFragment.StyleNoFrame, Android.Resource.Style.Theme);
+        }
+
         public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
         {
             // The no-title feature must be requested before content is added, so it goes first.
@@ -79,8 +89,6 @@ namespace Zaldevo.Droid.Control
         {
             Dialog.Window.SetLayout(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent);
             Dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
-
-            SetStyle(DialogFragment.StyleNoFrame, Android.Resource.Style.Theme);
 
             base.OnResume();
         }
@@ -121,7 +129,8 @@ namespace Zaldevo.Droid.Control
 
             if (disposing)
             {
-                _cancelbutton.Click -= CancelButtonClick;
+                if (_cancelbutton != null)
+                    _cancelbutton.Click -= CancelButtonClick;
                 _cancel = null;
             }
         }

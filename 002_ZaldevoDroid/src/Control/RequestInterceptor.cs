@@ -42,9 +42,9 @@ namespace Zaldevo.Droid.Control
             else if (firstPart.StartsWith("mailto:"))
             {
                 var emailIntent = new Intent(Intent.ActionSendto);
-                emailIntent.SetData(Uri.Parse("url"));
+                emailIntent.SetData(Uri.Parse("mailto:"));
                 var email = new Intent(Intent.ActionSend);
-                email.PutExtra(Intent.ExtraEmail, new string[] { firstPart.ToLowerInvariant().Replace("mailto://", "") });
+                email.PutExtra(Intent.ExtraEmail, new string[] { firstPart.ToLowerInvariant().Replace("mailto:", "").TrimStart('/') });
                 email.AddFlags(ActivityFlags.GrantReadUriPermission);
                 email.AddFlags(ActivityFlags.GrantWriteUriPermission);
                 email.Selector = emailIntent;

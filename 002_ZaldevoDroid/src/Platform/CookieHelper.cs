@@ -34,22 +34,22 @@ namespace Zaldevo.Droid.Platform
             if (urlParts.Length > 2)
                 return urlParts[urlParts.Length - 2] + "." + urlParts[urlParts.Length - 1];
             else
-                return url;
+                return new Uri(url).Host;
         }
 
         public void Sync2Http(String url, String cookiename)
         {
             var cookieManager = CookieManager.Instance;
             var httpcookie = Mvx.IoCProvider.Resolve<IRestClientFactory>().GetCookieContainer();
-            var cookies = cookieManager.GetCookie(url).Split(";");
+            var cookies = (cookieManager.GetCookie(url) ?? string.Empty).Split(";");
 
             foreach (var cookieraw in cookies)
             {
                 if (cookieraw.Contains(cookiename, StringComparison.OrdinalIgnoreCase))
                 {
-                    var val = cookieraw.Split("=")[1];
+                    var val = cookieraw.Split("=", 2)[1];
                     httpcookie.SetCookies(new Uri(url), cookieraw);
-                    httpcookie.Add(new Cookie(cookiename, val));
+                    httpcookie.Add(new Cookie(cookiename, val, "/", new Uri(url).Host));
                     return;
                 }
             }

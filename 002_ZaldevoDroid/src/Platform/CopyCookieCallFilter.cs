@@ -33,7 +33,7 @@ namespace Zaldevo.Droid.Platform
             {
                 foreach (var cookie in result.Cookies)
                 {
-                    _cookieManager.SetCookie(uri.Scheme + "://" + uri.Host, cookie.Value);
+                    _cookieManager.SetCookie(uri.Scheme + "://" + uri.Host, cookie.Name + "=" + cookie.Value);
                 }
 
                 foreach (var item in result.Headers)

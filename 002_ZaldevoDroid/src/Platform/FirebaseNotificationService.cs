@@ -101,7 +101,7 @@ namespace Zaldevo.Droid.Platform
             var intent = new Intent(this, typeof(SplashActivity));
             intent.AddFlags(ActivityFlags.SingleTop);
             intent.PutExtra("tn", param);
-            return PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            return PendingIntent.GetActivity(this, nid, intent, PendingIntentFlags.OneShot);
         }
 
         //Called whenever the user's token is re-generated, so you can upload it to your server

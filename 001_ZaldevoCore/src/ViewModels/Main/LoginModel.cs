@@ -98,7 +98,7 @@ namespace Zaldevo.Core.ViewModels.Main
 		private async Task OnFogottenPassword()
 		{
 			// Without session data or a recovery URL, the command does nothing.
-			var url = Service.AppSession.Data?.Urls.RecoverPassword;
+			var url = Service.AppSession.Data?.Urls?.RecoverPassword;
 			if (url != null)
 				await _navigationService.Navigate<MainViewModel, MainViewModelNavParam>(new MainViewModelNavParam
 				{
@@ -110,7 +110,7 @@ namespace Zaldevo.Core.ViewModels.Main
 		{
 			// Registration has no dedicated URL; it reuses the action of the header item whose
 			// icon matches "header_register_icon", ignoring case. With no match, nothing happens.
-			var item = Service.AppSession.Data?.HeaderDefinition
+			var item = Service.AppSession.Data?.HeaderDefinition?
 				.FirstOrDefault(x => "header_register_icon".Equals(x.Icon, StringComparison.InvariantCultureIgnoreCase));
 			if (item != null)
 				await _navigationService.Navigate<MainViewModel, MainViewModelNavParam>(new MainViewModelNavParam

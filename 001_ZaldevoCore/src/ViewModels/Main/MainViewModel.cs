@@ -271,11 +271,11 @@ namespace Zaldevo.Core.ViewModels.Main
             {
                 if (!AppSession.Data.SecureId.Equals(secureid, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    // The web view is cleared before re-signing in with the stored token; .Result
-                    // blocks the caller until the call ends.
+                    // The web view is cleared before re-signing in with the stored token; the call
+                    // blocks the caller until it ends.
                     WebViewAdapter.Clear();
                     // this will help cookie header be set properly
-                    var newresult = ManageAppService.ReSignIn(AppSession.Data.Token).Result;
+                    var newresult = ManageAppService.ReSignIn(AppSession.Data.Token).GetAwaiter().GetResult();
                     if (newresult.IsSuccesfull)
                     {
                         WebViewAdapter.Refresh();
@@ -563,6 +563,7 @@ namespace Zaldevo.Core.ViewModels.Main
                 catch (Exception ex)
                 {
                     _log.Error(ex, nameof(OnReload));
+                    _errorInteract.Raise(TextSource.GetText("Error_Ooops"));
                     _logservice.Error(ex);
                 }
                 finally

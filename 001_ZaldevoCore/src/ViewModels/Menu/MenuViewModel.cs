@@ -468,11 +468,10 @@ namespace Zaldevo.Core.ViewModels.Menu
 
         private void OnPayment()
         {
-            // Entry is gated on the Withdraw URL, but the page opened uses the Transfer URL.
             if (AppSession.Data.Urls?.Withdraw is object)
             {
                 _closeDrawer.Raise();
-                _navigationService.Navigate<MainViewModel,MainViewModelNavParam>(new MainViewModelNavParam {Url = AppSession.Data.Urls?.Transfer});
+                _navigationService.Navigate<MainViewModel,MainViewModelNavParam>(new MainViewModelNavParam {Url = AppSession.Data.Urls?.Withdraw});
             }
         }
 
