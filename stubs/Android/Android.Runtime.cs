@@ -281,15 +281,13 @@ public static class AndroidDevice
     public static void AnswerActivityResult(Result result, Intent data) => RunOnMain(() => ReturnFromOtherApp(result, data));
 
     // Picks a file in the file picker in front, which lists only files of the type it was asked for.
-    public static void PickFile(string path) => RunOnMain(() =>
+    public static void PickFile(string path)
     {
         var want = (ForegroundIntent?.Type ?? "*/*").Split('/');
-        var type = (MimeTypeMap.Singleton.GetMimeTypeFromExtension(MimeTypeMap.GetFileExtensionFromUrl("/" + Path.GetFileName(path))) ?? "application/octet-stream").Split('/');
-        if (want.Length == 2 && (want[0] == "*" || want[0] == type[0]) && (want[1] == "*" || want[1] == type[1]))
-            ReturnFromOtherApp(Result.Ok, new Intent().SetData(Android.Net.Uri.Parse("file://" + Path.GetFullPath(path))));
-        else
-            ReturnFromOtherApp(Result.Canceled, null);
-    });
+        var type = (MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(path).TrimStart('.')) ?? "application/octet-stream").Split('/');
+        var listed = want.Length == 2 && (want[0] == "*" || want[0] == type[0]) && (want[1] == "*" || want[1] == type[1]);
+        AnswerActivityResult(listed ? Result.Ok : Result.Canceled, listed ? new Intent().SetData(Android.Net.Uri.Parse("file://" + Path.GetFullPath(path))) : null);
+    }
 
     private static void ReturnFromOtherApp(Result result, Intent data)
     {
