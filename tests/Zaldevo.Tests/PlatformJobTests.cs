@@ -61,8 +61,12 @@ namespace Zaldevo.Tests
             Assert.Equal(token, AppSession.Data.Token);
 
             // An alert that Android restores has no command: OK only closes it.
-            AndroidDevice.RunOnMain(() => new Alert().Show(((MainContainerActivity)AndroidDevice.TopActivity).SupportFragmentManager, "restored"));
-            Assert.DoesNotContain("\"OK\"", Do("tap Alert_OKButton"));
+            // Its own button is tapped, as the notification prompt may come up over it.
+            var restored = new Alert();
+            AndroidDevice.RunOnMain(() => restored.Show(((MainContainerActivity)AndroidDevice.TopActivity).SupportFragmentManager, "restored"));
+            AndroidDevice.WaitIdle();
+            AndroidDevice.Tap(restored.View.FindViewById(Zaldevo.Droid.Resource.Id.Alert_OKButton));
+            Assert.DoesNotContain("\"OK\"", Do("screen"));
         }
 
         private sealed class Location : Java.Lang.Object, GeolocationPermissions.ICallback
