@@ -10,7 +10,6 @@ using Zaldevo.Core.Dto;
 using Zaldevo.Core.Proxy;
 using Zaldevo.Core.Service;
 using Zaldevo.Core.ViewModels.Menu;
-using Zaldevo.Crre.ViewModels.Menu;
 
 namespace Zaldevo.Tests
 {

@@ -1,5 +1,4 @@
 using Zaldevo.Core.Configuration;
-using Zaldevo.Crre.ViewModels.Menu;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using MvvmCross;
 using MvvmCross.Converters;
 using Zaldevo.Core.Service;
 using Zaldevo.Core.ViewModels.Menu;
-using Zaldevo.Crre.ViewModels.Menu;
 
 namespace Zaldevo.Droid.Views.Helpers
 {

@@ -27,7 +27,7 @@ using Xamarin.Essentials;
 using Zaldevo.Core;
 using Zaldevo.Core.Service;
 using Zaldevo.Core.ViewModels.Main;
-using Zaldevo.Crre.ViewModels.Menu;
+using Zaldevo.Core.ViewModels.Menu;
 using Zaldevo.Droid.Assets.Text;
 using Zaldevo.Droid.Control;
 using Zaldevo.Droid.Views.Helpers;

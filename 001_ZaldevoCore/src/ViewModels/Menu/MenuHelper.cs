@@ -12,7 +12,7 @@ using Zaldevo.Core.ViewModels.Main;
 using Zaldevo.Core.ViewModels.Menu;
 using Zaldevo.Core.ViewModels.Settings;
 
-namespace Zaldevo.Crre.ViewModels.Menu
+namespace Zaldevo.Core.ViewModels.Menu
 {
     /// <summary>
     /// Класс со статическими методами, принимающими участие в определении пунктов меню
