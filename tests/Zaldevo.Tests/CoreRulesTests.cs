@@ -129,8 +129,8 @@ namespace Zaldevo.Tests
         [Fact]
         public void Rest_response_succeeds_only_when_complete_with_a_2xx_or_3xx_status()
         {
-            Assert.True(HttpStatusCode.Found.IsScuccessStatusCode());
-            Assert.False(HttpStatusCode.BadRequest.IsScuccessStatusCode());
+            Assert.True(HttpStatusCode.Found.IsSuccessStatusCode());
+            Assert.False(HttpStatusCode.BadRequest.IsSuccessStatusCode());
             Assert.True(new RestResponse { StatusCode = HttpStatusCode.OK, ResponseStatus = ResponseStatus.Completed }.IsSuccessful());
             Assert.False(new RestResponse { StatusCode = HttpStatusCode.OK, ResponseStatus = ResponseStatus.Error }.IsSuccessful());
 

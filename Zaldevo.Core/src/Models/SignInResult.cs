@@ -7,7 +7,7 @@ namespace Zaldevo.Core.Models
     /// </summary>
     public class SignInResult
     {
-        public bool IsSuccesfull { get; set; }
+        public bool IsSuccessful { get; set; }
 
         public string Message { get; set; }
 
@@ -15,12 +15,12 @@ namespace Zaldevo.Core.Models
 
         public static SignInResult Success(PlayerInfo playerInfo)
         {
-            return new SignInResult { IsSuccesfull = true, PlayerInfo = playerInfo };
+            return new SignInResult { IsSuccessful = true, PlayerInfo = playerInfo };
         }
 
         public static SignInResult Failed(string message)
         {
-            return new SignInResult { IsSuccesfull = false, Message = message };
+            return new SignInResult { IsSuccessful = false, Message = message };
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Zaldevo.Core.Proxy
 {
     public static class RestSharpExtensions
     {
-        public static bool IsScuccessStatusCode(this HttpStatusCode responseCode)
+        public static bool IsSuccessStatusCode(this HttpStatusCode responseCode)
         {
             var n = (int)responseCode;
             // Treats 3xx redirects as success too; for example 302 passes and 400 fails.
@@ -15,7 +15,7 @@ namespace Zaldevo.Core.Proxy
         public static bool IsSuccessful(this IRestResponse response)
         {
             // A good status code is not enough: the reply must also have arrived in full.
-            return response.StatusCode.IsScuccessStatusCode() && response.ResponseStatus == ResponseStatus.Completed;
+            return response.StatusCode.IsSuccessStatusCode() && response.ResponseStatus == ResponseStatus.Completed;
         }
 
         public static void EnsureResponseWasSuccessful(this IRestClient client, IRestRequest request, IRestResponse response)

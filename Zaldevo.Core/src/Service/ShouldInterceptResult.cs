@@ -34,7 +34,7 @@ namespace Zaldevo.Core.Service
             return new ShouldInterceptResult { Action = ResultAction.Handled };
         }
 
-        public static ShouldInterceptResult Contiue()
+        public static ShouldInterceptResult Continue()
         {
             return new ShouldInterceptResult();
         }

@@ -192,7 +192,7 @@ namespace Zaldevo.Droid.Control
         }
 
         /// <summary>
-        /// Clearing Ok lets the view model drop the command and its captures; Dissmissed tells the
+        /// Clearing Ok lets the view model drop the command and its captures; Dismissed tells the
         /// caller this alert is gone.
         /// </summary>
         protected override void Dispose(bool disposing)
@@ -207,7 +207,7 @@ namespace Zaldevo.Droid.Control
                     _cancelbutton.Click -= CancelButtonClick;
 
                 this.VM.Ok = null;
-                this.VM.Dissmissed = true;
+                this.VM.Dismissed = true;
             }
 
         }
@@ -218,7 +218,7 @@ namespace Zaldevo.Droid.Control
         public override void Dismiss()
         {
             if (this.VM != null)
-                this.VM.Dissmissed = true;
+                this.VM.Dismissed = true;
 
             base.Dismiss();
         }

@@ -23,7 +23,7 @@ namespace Zaldevo.Droid.Control
         {
             if (string.IsNullOrEmpty(requesturl))
             {
-                return ShouldInterceptResult.Contiue();
+                return ShouldInterceptResult.Continue();
             }
 
             // Ignore URL params
@@ -59,7 +59,7 @@ namespace Zaldevo.Droid.Control
 
                 return ShouldInterceptResult.Handled();
             } 
-            return ShouldInterceptResult.Contiue();
+            return ShouldInterceptResult.Continue();
         }
 
         private ShouldInterceptResult HandlePdf(string url)

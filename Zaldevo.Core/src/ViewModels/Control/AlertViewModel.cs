@@ -11,7 +11,7 @@ namespace Zaldevo.Core.ViewModels.Control
     public class AlertViewModel
     {
 
-        public bool Dissmissed { get; set; } = false;
+        public bool Dismissed { get; set; } = false;
 
         public bool OKOnly { get; set; }
 

@@ -25,7 +25,7 @@ namespace Zaldevo.Core.ViewModels.Main
 			IMvxNavigationService navigationService, IMvxMessenger mvxMessenger, ILogService logservice)
 		{
 			LoginClickedCommand = new MvxAsyncCommand(OnLogin);
-			ForgottenPasswordCommand = new MvxAsyncCommand(OnFogottenPassword);
+			ForgottenPasswordCommand = new MvxAsyncCommand(OnForgottenPassword);
 			RegistrationCommand = new MvxAsyncCommand(OnRegistration);
 			_manageUserService = manageUserService;
 			_navigationService = navigationService;
@@ -35,7 +35,7 @@ namespace Zaldevo.Core.ViewModels.Main
 
 		[Required] public string Password { get; set; }
 		[Required] public string Username { get; set; }
-		public bool Remeber { get; set; } = true;
+		public bool Remember { get; set; } = true;
 		public bool Error { get; set; } = true;
 
 		public MvxAsyncCommand ForgottenPasswordCommand { get; }
@@ -64,7 +64,7 @@ namespace Zaldevo.Core.ViewModels.Main
 				_messageInteraction.Raise();
 
 				var lr = await _manageUserService.SignIn(Username, Password);
-				if (!lr.IsSuccesfull)
+				if (!lr.IsSuccessful)
 				{
 					LoginViewInteractType = LoginViewInteractType.LoginError;
 					Message = lr.Message;
@@ -95,7 +95,7 @@ namespace Zaldevo.Core.ViewModels.Main
 			}
 		}
 
-		private async Task OnFogottenPassword()
+		private async Task OnForgottenPassword()
 		{
 			// Without session data or a recovery URL, the command does nothing.
 			var url = Service.AppSession.Data?.Urls?.RecoverPassword;

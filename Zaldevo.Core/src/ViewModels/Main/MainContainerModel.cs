@@ -44,7 +44,7 @@ namespace Zaldevo.Core.ViewModels.Main
         private IUserProfileService _userProfileService;
         private INotificationService _notificationService;
         private ILogService _logservice;
-        private MvxSubscriptionToken _singoutRequested;
+        private MvxSubscriptionToken _signOutRequested;
 
         public IMvxAsyncCommand ShowMenuCommand { get; private set; }
         public IMvxAsyncCommand ShowUserPanel { get; private set; }
@@ -77,8 +77,8 @@ namespace Zaldevo.Core.ViewModels.Main
             _apistarttoken = messenger.Subscribe<AppStartedMessage>(OnAppStarted);
             _onupdatetoken = messenger.Subscribe<UserInfoUpdatedMessage>(OnUpdate);
             _userAccountToken = messenger.Subscribe<UserAccountUpdatedMessage>(OnAccountUpdate);
-            _singoutRequested = messenger.Subscribe<UserSignOutRequestedMessage>(OnSignOutRequested);
-            SignOutCommand = new MvxAsyncCommand(SingOutAsync);
+            _signOutRequested = messenger.Subscribe<UserSignOutRequestedMessage>(OnSignOutRequested);
+            SignOutCommand = new MvxAsyncCommand(SignOutAsync);
             _onsignout = messenger.Subscribe<UserSignOutMessage>(OnSignOut);
             _onsignin = messenger.Subscribe<UserSignInMessage>(OnSignIn);
             _notificationCountToken = messenger.Subscribe<NotificationCountChangedMessage>(OnNotificationCountChange);
@@ -91,7 +91,7 @@ namespace Zaldevo.Core.ViewModels.Main
         /// SignOut is not awaited; the view reacts through UserSignOutMessage, which goes home and
         /// unsubscribes notifications.
         /// </summary>
-        private async Task SingOutAsync(CancellationToken arg)
+        private async Task SignOutAsync(CancellationToken arg)
         {
             _manageAppService.SignOut();
         }

@@ -276,7 +276,7 @@ namespace Zaldevo.Core.ViewModels.Main
                     WebViewAdapter.Clear();
                     // this will help cookie header be set properly
                     var newresult = ManageAppService.ReSignIn(AppSession.Data.Token).GetAwaiter().GetResult();
-                    if (newresult.IsSuccesfull)
+                    if (newresult.IsSuccessful)
                     {
                         WebViewAdapter.Refresh();
                     }
@@ -307,7 +307,7 @@ namespace Zaldevo.Core.ViewModels.Main
                         ManageAppService.UpdatePlayerInfo(info);
 
                         // Sign-in is announced only on success.
-                        if (result.IsSuccesfull)
+                        if (result.IsSuccessful)
 
                             Messenger.Publish(new UserSignInMessage(this, "todo"));
                     }
@@ -370,11 +370,11 @@ namespace Zaldevo.Core.ViewModels.Main
             var ser = JsonConvert.SerializeObject(responseevent);
 
             // The event detail wraps the response; the page finds the request again through ctx.
-            var skript = "var p = " + ser + "; var event = new CustomEvent('easitmapp.xamarin.getNotificationsResponse', p);  window.dispatchEvent(event);";
+            var script = "var p = " + ser + "; var event = new CustomEvent('easitmapp.xamarin.getNotificationsResponse', p);  window.dispatchEvent(event);";
 
             // JavaScript may only be called on the main thread.
             var dispatcher = Mvx.IoCProvider.Resolve<IMvxMainThreadAsyncDispatcher>();
-            await dispatcher.ExecuteOnMainThreadAsync(() => WebViewAdapter.CallJavaScript(skript));
+            await dispatcher.ExecuteOnMainThreadAsync(() => WebViewAdapter.CallJavaScript(script));
         }
        
         private async Task OnSetNotification(LiveNotification arg)
@@ -398,10 +398,10 @@ namespace Zaldevo.Core.ViewModels.Main
 
                     var ser = JsonConvert.SerializeObject(resobj);
 
-                    var skript = "var event = new CustomEvent('easitmapp.xamarin.setNotificationResponse', " + ser + "); window.dispatchEvent(event);";
+                    var script = "var event = new CustomEvent('easitmapp.xamarin.setNotificationResponse', " + ser + "); window.dispatchEvent(event);";
 
                     var dispatcher = Mvx.IoCProvider.Resolve<IMvxMainThreadAsyncDispatcher>();
-                    await dispatcher.ExecuteOnMainThreadAsync(() => WebViewAdapter.CallJavaScript(skript));
+                    await dispatcher.ExecuteOnMainThreadAsync(() => WebViewAdapter.CallJavaScript(script));
 
                 }
                 catch (Exception)

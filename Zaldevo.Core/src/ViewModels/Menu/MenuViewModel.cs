@@ -562,7 +562,7 @@ namespace Zaldevo.Core.ViewModels.Menu
         /// Flips the shared visibility flag and publishes it so other screens showing balances can
         /// follow.
         /// </summary>
-        public void ToggleAcountVisibility()
+        public void ToggleAccountVisibility()
         {
             AppSession.IsAccountVisible = !AppSession.IsAccountVisible;
             RaisePropertyChanged(() => IsAccountVisible);

@@ -86,10 +86,10 @@ namespace Zaldevo.Core.ViewModels.Settings
             var ser = JsonConvert.SerializeObject(resevent);
             // The serialized LiveResponseEvent is embedded as a script literal and used as the init
             // object of a window event. The page listens for this event name.
-            string skript = "var p = " + ser + "; var event = new CustomEvent('nortaria.xamarin.getNotificationsResponse', p);  window.dispatchEvent(event);";
+            string script = "var p = " + ser + "; var event = new CustomEvent('nortaria.xamarin.getNotificationsResponse', p);  window.dispatchEvent(event);";
 
             // WebViewAdapter must be set before this command runs.
-            WebViewAdapter.CallJavaScript(skript);
+            WebViewAdapter.CallJavaScript(script);
         }
 
         private async Task OnSetNotification(LiveNotification arg)
@@ -111,9 +111,9 @@ namespace Zaldevo.Core.ViewModels.Settings
                     var ser = JsonConvert.SerializeObject(resobj);
                     // Here the serialized detail is inlined directly as the init object, with the
                     // same shape as the get response.
-                    string skript = "var event = new CustomEvent('nortaria.xamarin.setNotificationResponse', " + ser + "); window.dispatchEvent(event);";
+                    string script = "var event = new CustomEvent('nortaria.xamarin.setNotificationResponse', " + ser + "); window.dispatchEvent(event);";
 
-                    WebViewAdapter.CallJavaScript(skript);
+                    WebViewAdapter.CallJavaScript(script);
                 }
                 catch (Exception)
                 {

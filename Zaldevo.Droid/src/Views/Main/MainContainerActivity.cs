@@ -316,7 +316,7 @@ namespace Zaldevo.Droid.Views.Main
         {
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                if (_subscribeAlert != null && !_subscribeAlert.VM.Dissmissed)
+                if (_subscribeAlert != null && !_subscribeAlert.VM.Dismissed)
                     return;
 
                 _subscribeAlert = new Alert(Texts.Alert_SystemMsg, Texts.Msg_NotSettings, Texts.Msg_BtnSettings, Texts.Msg_BtnNextTime,

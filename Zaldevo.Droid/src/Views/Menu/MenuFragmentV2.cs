@@ -357,7 +357,7 @@ namespace Zaldevo.Droid.Views.Menu
 
             // The view model toggles first, and the icon is then chosen from
             // AppSession.IsAccountVisible, so it shows the action that the next tap would take.
-            ViewModel.ToggleAcountVisibility();
+            ViewModel.ToggleAccountVisibility();
 
             if (AppSession.IsAccountVisible)
             {

@@ -354,7 +354,7 @@ namespace Zaldevo.Droid.Views.Menu
         void ToggleAccountVisibility(object sender, EventArgs e)
         {
             var img = (ImageView)sender;
-            ViewModel.ToggleAcountVisibility();
+            ViewModel.ToggleAccountVisibility();
             // The icon is read back from AppSession after the toggle, so it shows the state the
             // view model actually stored.
             if (AppSession.IsAccountVisible)
