@@ -15,19 +15,19 @@ namespace Zaldevo.Core.ViewModels.Main
 {
 	public class LoginModel : BaseViewModel
 	{
-		private IManageAppService _manageUserService;
+		private IManageAppService _manageAppService;
 		private IMvxNavigationService _navigationService;
 	    private IMvxMessenger _mvxMessenger;
 	    private ILogService _logService;
 		private MvxInteraction _messageInteraction = new MvxInteraction();
 
-		public LoginModel(IManageAppService manageUserService, IMvxTextProvider mvxText,
+		public LoginModel(IManageAppService manageAppService, IMvxTextProvider mvxText,
 			IMvxNavigationService navigationService, IMvxMessenger mvxMessenger, ILogService logservice)
 		{
 			LoginClickedCommand = new MvxAsyncCommand(OnLogin);
 			ForgottenPasswordCommand = new MvxAsyncCommand(OnForgottenPassword);
 			RegistrationCommand = new MvxAsyncCommand(OnRegistration);
-			_manageUserService = manageUserService;
+			_manageAppService = manageAppService;
 			_navigationService = navigationService;
 		    _mvxMessenger = mvxMessenger;
 		    _logService = logservice;
@@ -63,7 +63,7 @@ namespace Zaldevo.Core.ViewModels.Main
 				LoginViewInteractType = LoginViewInteractType.StartLoginProgerss;
 				_messageInteraction.Raise();
 
-				var lr = await _manageUserService.SignIn(Username, Password);
+				var lr = await _manageAppService.SignIn(Username, Password);
 				if (!lr.IsSuccessful)
 				{
 					LoginViewInteractType = LoginViewInteractType.LoginError;

@@ -52,18 +52,18 @@ namespace Zaldevo.Core.ViewModels.Main
         public IMvxAsyncCommand GoToSettingsCommand { get; private set; }
         public MvxAsyncCommand SignOutCommand { get; set; }
 
-        private MvxInteraction<string> _sdialogInteract = new MvxInteraction<string>();
+        private MvxInteraction<string> _signOutDialogInteract = new MvxInteraction<string>();
         private MvxInteraction _menuButtons = new MvxInteraction();
         private MvxInteraction _subscribeInteract = new MvxInteraction();
         private MvxInteraction _rightDrawerInteract = new MvxInteraction();
         protected IList<Menu.MenuItemViewModel> _headermenu = new List<Menu.MenuItemViewModel>();
 
-        public MainContainerViewModel(IMvxNavigationService navigationService, IManageAppService manageUserService,
+        public MainContainerViewModel(IMvxNavigationService navigationService, IManageAppService manageAppService,
             IMvxMessenger messenger, IMvxLog log, ISettings settings, IUserProfileService up, INotificationService ns,
             ILogService logService)
         {
             _navigationService = navigationService;
-            _manageAppService = manageUserService;
+            _manageAppService = manageAppService;
             _messenger = messenger;
             _settings = settings;
             _log = log;
@@ -98,10 +98,10 @@ namespace Zaldevo.Core.ViewModels.Main
 
         private void OnSignOutRequested(UserSignOutRequestedMessage obj)
         {
-            _sdialogInteract.Raise(obj.Message);
+            _signOutDialogInteract.Raise(obj.Message);
         }
 
-        public IMvxInteraction<string> SDialogInteract => _sdialogInteract;
+        public IMvxInteraction<string> SignOutDialogInteract => _signOutDialogInteract;
 
         private void OnNotificationCountChange(NotificationCountChangedMessage obj)
         {
@@ -212,7 +212,7 @@ namespace Zaldevo.Core.ViewModels.Main
             }
         }
 
-        public Dto.UserProfile UP { get; set; }
+        public Dto.UserProfile UserProfile { get; set; }
 
         private ICommand _userCommand;
 
@@ -255,8 +255,8 @@ namespace Zaldevo.Core.ViewModels.Main
                     // known by the time the sign-in and update messages arrive.
                     if (!string.IsNullOrEmpty(AppSession.Data.SecureId))
                     {
-                        UP = _userProfileService.Load(AppSession.Data.SecureId);
-                        AppSession.Data.CopyToSession(UP);
+                        UserProfile = _userProfileService.Load(AppSession.Data.SecureId);
+                        AppSession.Data.CopyToSession(UserProfile);
                     }
                     // After ConfigureAwait(false), the rest of this method, including the finally
                     // block, may run off the UI thread.
@@ -306,12 +306,12 @@ namespace Zaldevo.Core.ViewModels.Main
             base.ViewAppeared();
             if (!string.IsNullOrEmpty(AppSession.Data.SecureId))
             {
-                UP = _userProfileService.Load(AppSession.Data.SecureId);
-                AppSession.Data.CopyToSession(UP);
+                UserProfile = _userProfileService.Load(AppSession.Data.SecureId);
+                AppSession.Data.CopyToSession(UserProfile);
             }
             // Asks for notification consent only if the user is signed in, has not deferred the
             // request, and the loaded profile is not yet subscribed.
-            if (AppSession.IsAuthenticated && !AppSession.SubscribeLater && UP != null && !UP.IsSubscribed)
+            if (AppSession.IsAuthenticated && !AppSession.SubscribeLater && UserProfile != null && !UserProfile.IsSubscribed)
                 _subscribeInteract.Raise();
             _menuButtons.Raise();
             // Consumes the URL passed to Prepare exactly once, on the first appearance after that
@@ -440,7 +440,7 @@ namespace Zaldevo.Core.ViewModels.Main
                 RaisePropertyChanged(() => UserButton);
                 RaisePropertyChanged(() => IsPlayerInfoVisible);
                 RaisePropertyChanged(() => NotificationCount);
-                if (AppSession.IsAuthenticated && !AppSession.SubscribeLater && UP != null && !UP.IsSubscribed)
+                if (AppSession.IsAuthenticated && !AppSession.SubscribeLater && UserProfile != null && !UserProfile.IsSubscribed)
                     _subscribeInteract.Raise();
             } catch(Exception ec){
 				_log.Error(ec.ToString());
@@ -472,8 +472,8 @@ namespace Zaldevo.Core.ViewModels.Main
         {
             if (!string.IsNullOrEmpty(AppSession.Data.SecureId))
             {
-                UP = _userProfileService.Load(AppSession.Data.SecureId);
-                AppSession.Data.CopyToSession(UP);
+                UserProfile = _userProfileService.Load(AppSession.Data.SecureId);
+                AppSession.Data.CopyToSession(UserProfile);
             }
             // The subscription check runs on a pool thread; errors are reported through the
             // generic error interaction.

@@ -54,7 +54,7 @@ namespace Zaldevo.Core.ViewModels.Main
             IManageAppService manageAppService,
             IMvxLog log,
             ISettings settings,
-            IUserProfileService userSettingsService,
+            IUserProfileService userProfileService,
             ILogService logService,
             ICookieHelper ch)
         {
@@ -74,7 +74,7 @@ namespace Zaldevo.Core.ViewModels.Main
             _signoutToken = messenger.Subscribe<UserSignOutMessage>(OnSignOut);
             _offlineToken = messenger.Subscribe<NetworkStatusMessage>(OnNetworkStatus);
             _orientationChangedToken = messenger.Subscribe<OrientationChangedMessage>(OnOrientationChanged);
-            _settingService = userSettingsService;
+            _userProfileService = userProfileService;
             
 
             // Both notification commands allow concurrent runs; OnSetNotification serializes
@@ -176,7 +176,7 @@ namespace Zaldevo.Core.ViewModels.Main
         /// </summary>
         private TaskSynchronizationScope _lock = new TaskSynchronizationScope();
 
-        private IUserProfileService _settingService;
+        private IUserProfileService _userProfileService;
 
         /// <summary>
         /// indicates orientation change
@@ -346,7 +346,7 @@ namespace Zaldevo.Core.ViewModels.Main
             string ctx = arg.Context;
 
             // Reads this player's stored notification subscriptions.
-            var notifications = this._settingService.GetAll(AppSession.SecureId);
+            var notifications = this._userProfileService.GetAll(AppSession.SecureId);
 
             // Key1 must match case-insensitively; an empty Key2 on the request matches any stored
             // Key2. A null Key1 on the request throws.
@@ -390,9 +390,9 @@ namespace Zaldevo.Core.ViewModels.Main
                     // Selected subscribes with keys, data and TTL; unselected removes the
                     // subscription by tag.
                     if (arg.Selected)
-                        await _settingService.Subscribe(arg.TagValue, AppSession.SecureId, arg.Key1, arg.Key2, arg.Data, arg.TTL);
+                        await _userProfileService.Subscribe(arg.TagValue, AppSession.SecureId, arg.Key1, arg.Key2, arg.Data, arg.TTL);
                     else
-                        await _settingService.Unsubscribe(arg.TagValue, AppSession.SecureId);
+                        await _userProfileService.Unsubscribe(arg.TagValue, AppSession.SecureId);
 
                     var resobj = new LiveResponseEvent<LiveSetNotificationResponse>(LiveSetNotificationResponse.Ok(ctx));
 
@@ -519,7 +519,7 @@ namespace Zaldevo.Core.ViewModels.Main
                     // start with what we know, so signinget works
                     if (!string.IsNullOrEmpty(AppSession.Data.SecureId))
                     {
-                        var up = _settingService.Load(AppSession.Data.SecureId);
+                        var up = _userProfileService.Load(AppSession.Data.SecureId);
                         AppSession.Data.CopyToSession(up);
                     }
                     

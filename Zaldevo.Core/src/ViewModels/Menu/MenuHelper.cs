@@ -87,7 +87,7 @@ namespace Zaldevo.Core.ViewModels.Menu
         /// Выполнение действия при выборе пункта меню
         /// </summary>
         public static async Task ExecuteMenu(BasicMenuItemViewModel obj,
-            IMvxNavigationService navigationService, IManageAppService manageUserService,
+            IMvxNavigationService navigationService, IManageAppService manageAppService,
             IMvxMessenger messenger, IPhoneApi phone)
         {
             // Action types not listed below do nothing.
@@ -127,7 +127,7 @@ namespace Zaldevo.Core.ViewModels.Menu
             }
             else if ((obj.MenuActionType == MenuActionType.SignOut))
             {
-                await manageUserService.SignOut();
+                await manageAppService.SignOut();
             }
             else if ((obj.MenuActionType == MenuActionType.InfoPhone))
             {

@@ -23,7 +23,7 @@ namespace Zaldevo.Core.ViewModels.Menu
     public class MenuViewModel : BaseViewModel
     {
         private readonly IMvxNavigationService _navigationService;
-        private readonly IManageAppService _manageUserService;
+        private readonly IManageAppService _manageAppService;
         private IMvxMessenger _messenger;
         private readonly IMvxLog _log;
         private readonly IPropertyReader _propertyReader;
@@ -91,7 +91,7 @@ namespace Zaldevo.Core.ViewModels.Menu
             {
                 // Filtered on every read against the current sign-in state, so a new Menu
                 // notification is enough after login to show or hide auth-only items.
-                return MenuHelper.Filter(_menu, _manageUserService.IsAuthenticated);
+                return MenuHelper.Filter(_menu, _manageAppService.IsAuthenticated);
             }
             set
             {
@@ -117,12 +117,12 @@ namespace Zaldevo.Core.ViewModels.Menu
         public string UserName => AppSession.Data.NickName;
         public decimal Value => AppSession.Data.PrimaryAccount is object ? AppSession.Data.PrimaryAccount.Value : decimal.Zero;
         public string Currency => AppSession.Data.PrimaryAccount is object ? AppSession.Data.PrimaryAccount.Currency : string.Empty;
-        public bool IsPlayerInfoVisible => _manageUserService.IsAuthenticated;
+        public bool IsPlayerInfoVisible => _manageAppService.IsAuthenticated;
         public bool IsAuthenticated
         {
             get
             {
-                return _manageUserService.IsAuthenticated;
+                return _manageAppService.IsAuthenticated;
             }
         }
         public bool IsAccountVisible => AppSession.IsAccountVisible;
@@ -274,7 +274,7 @@ namespace Zaldevo.Core.ViewModels.Menu
 
 
         public MenuViewModel(IMvxNavigationService navigationService, 
-            IManageAppService manageUserService, 
+            IManageAppService manageAppService, 
             IMvxMessenger messenger, 
             IMvxLog log,
             IPropertyReader propertyReader,
@@ -283,7 +283,7 @@ namespace Zaldevo.Core.ViewModels.Menu
         {
             ID++;
             _navigationService = navigationService;
-            _manageUserService = manageUserService;
+            _manageAppService = manageAppService;
             ShowHomeCommand = new MvxAsyncCommand(NavigateToHomeAsync);
             ShowSettingsCommand = new MvxAsyncCommand(NavigateToSettingsAsync);
             
@@ -372,7 +372,7 @@ namespace Zaldevo.Core.ViewModels.Menu
                 // The drawer is closed before the menu action runs, so it is closed even if that
                 // action throws.
                 _closeDrawer.Raise();
-                await MenuHelper.ExecuteMenu(obj, _navigationService, _manageUserService, _messenger, _phoneApi);
+                await MenuHelper.ExecuteMenu(obj, _navigationService, _manageAppService, _messenger, _phoneApi);
             }
             catch (Exception e)
             {
@@ -390,7 +390,7 @@ namespace Zaldevo.Core.ViewModels.Menu
             try
             {
                 _closeDrawer.Raise();
-                await MenuHelper.ExecuteMenu(obj, _navigationService, _manageUserService, _messenger, _phoneApi);
+                await MenuHelper.ExecuteMenu(obj, _navigationService, _manageAppService, _messenger, _phoneApi);
             }
             catch (Exception e)
             {
@@ -490,7 +490,7 @@ namespace Zaldevo.Core.ViewModels.Menu
         {
             try
             {
-                await MenuHelper.ExecuteMenu(obj, _navigationService, _manageUserService, _messenger, _phoneApi);
+                await MenuHelper.ExecuteMenu(obj, _navigationService, _manageAppService, _messenger, _phoneApi);
             }
             catch (Exception e)
             {
@@ -502,7 +502,7 @@ namespace Zaldevo.Core.ViewModels.Menu
 
         private void RefreshMenu()
         {
-            var casinoMenu = _manageUserService.GetAppMenu();
+            var casinoMenu = _manageAppService.GetAppMenu();
             if (casinoMenu != null)
             {
                 var m = MenuHelper.CreateMenu(casinoMenu, _log);

@@ -14,13 +14,13 @@ namespace Zaldevo.Core.ViewModels.Menu
         private readonly MvxSubscriptionToken _visibilityToken;
 
         public UserViewModel(IMvxNavigationService navigationService,
-            IManageAppService manageUserService,
+            IManageAppService manageAppService,
             IMvxMessenger messenger,
             IMvxLog log,
             IPropertyReader propertyReader,
             IPhoneApi phoneApi,
             ILogService logservice)
-            : base(navigationService, manageUserService, messenger, log, propertyReader, phoneApi, logservice)
+            : base(navigationService, manageAppService, messenger, log, propertyReader, phoneApi, logservice)
         {
             _visibilityToken = messenger.Subscribe<ChangeUserPanelVisibilityMessage>(m => IsFragmentVisible = m.IsVisible);
         }

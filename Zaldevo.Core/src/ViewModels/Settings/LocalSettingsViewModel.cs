@@ -14,7 +14,7 @@ namespace Zaldevo.Core.ViewModels.Settings
 {
     public class LocalSettingsViewModel : BaseViewModel<LocalSettingsModelNavParam>
     {
-        IUserProfileService _settingService;
+        IUserProfileService _userProfileService;
         IMvxNavigationService _navigationService;
         IMvxMessenger _messenger;
 
@@ -25,14 +25,14 @@ namespace Zaldevo.Core.ViewModels.Settings
 
         private string _url = null;
         public LocalSettingsViewModel(IMvxNavigationService navigationService,
-            IUserProfileService userSettingsService, IMvxMessenger messenger)
+            IUserProfileService userProfileService, IMvxMessenger messenger)
         {
             // Both commands accept overlapping runs. Set calls still run one at a time through
             // _lock, but get calls do not.
             SetNotificationCommand = new MvxAsyncCommand<LiveNotification>(OnSetNotification, null, allowConcurrentExecutions: true);
             GetNotificationCommand = new MvxAsyncCommand<LiveNotification>(OnGetNotification, null, allowConcurrentExecutions: true);
             _messenger = messenger;
-            _settingService = userSettingsService;
+            _userProfileService = userProfileService;
             _navigationService = navigationService;
         }
 
@@ -68,7 +68,7 @@ namespace Zaldevo.Core.ViewModels.Settings
         private async Task OnGetNotification(LiveNotification arg)
         {
             var ctx = arg.Context;
-            var all = _settingService.GetAll(AppSession.SecureId);
+            var all = _userProfileService.GetAll(AppSession.SecureId);
             // Key1 must match, ignoring case. An empty Key2 in the request matches any stored
             // Key2.
             var fs = all.Where(x => arg.Key1.Equals(x.Key1, StringComparison.InvariantCultureIgnoreCase)
@@ -104,9 +104,9 @@ namespace Zaldevo.Core.ViewModels.Settings
                     // Selected subscribes with keys, data and TTL. Otherwise the subscription is
                     // removed by tag only.
                     if (arg.Selected)
-                        await _settingService.Subscribe(arg.TagValue, AppSession.SecureId, arg.Key1, arg.Key2, arg.Data, arg.TTL);
+                        await _userProfileService.Subscribe(arg.TagValue, AppSession.SecureId, arg.Key1, arg.Key2, arg.Data, arg.TTL);
                     else
-                        await _settingService.Unsubscribe(arg.TagValue, AppSession.SecureId);
+                        await _userProfileService.Unsubscribe(arg.TagValue, AppSession.SecureId);
                     var resobj = new LiveResponseEvent<LiveSetNotificationResponse>(LiveSetNotificationResponse.Ok(ctx));
                     var ser = JsonConvert.SerializeObject(resobj);
                     // Here the serialized detail is inlined directly as the init object, with the

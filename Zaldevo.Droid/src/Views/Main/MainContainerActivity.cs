@@ -100,7 +100,7 @@ namespace Zaldevo.Droid.Views.Main
             _tokens.Add(_messenger.Subscribe<ToggleAccountVisibilityMessage>(m => RefreshHeaderButtons()));
 
             ViewModel.ErrorInteract.Requested += OnErrorInteract;
-            ViewModel.SDialogInteract.Requested += OnSignOutDialog;
+            ViewModel.SignOutDialogInteract.Requested += OnSignOutDialog;
             ViewModel.SubscribeInteract.Requested += OnSubscribe;
             ViewModel.RightDrawerInteract.Requested += OnRightDrawer;
             ViewModel.RefreshMenuButtons.Requested += OnRefreshMenuButtons;
@@ -128,7 +128,7 @@ namespace Zaldevo.Droid.Views.Main
         protected override void OnDestroy()
         {
             ViewModel.ErrorInteract.Requested -= OnErrorInteract;
-            ViewModel.SDialogInteract.Requested -= OnSignOutDialog;
+            ViewModel.SignOutDialogInteract.Requested -= OnSignOutDialog;
             ViewModel.SubscribeInteract.Requested -= OnSubscribe;
             ViewModel.RightDrawerInteract.Requested -= OnRightDrawer;
             ViewModel.RefreshMenuButtons.Requested -= OnRefreshMenuButtons;
