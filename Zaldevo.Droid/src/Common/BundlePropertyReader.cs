@@ -35,10 +35,10 @@ namespace Zaldevo.Droid.Common
 
         public IMvxAndroidGlobals AndroidGlobals => _androidGlobals = _androidGlobals ?? Mvx.IoCProvider.Resolve<IMvxAndroidGlobals>();
 
-        public string GetProperty(string strVal)
+        public string GetProperty(string key)
         {
-            if (Meta.ContainsKey(strVal))
-                return Meta.Get(strVal).ToString();
+            if (Meta.ContainsKey(key))
+                return Meta.Get(key).ToString();
 
             return null;
         }

@@ -36,7 +36,7 @@ namespace Zaldevo.Droid.Control
         private StatusBarVisibility mOriginalSystemUiVisibility;
         private ScreenOrientation mOriginalOrientation;
         private ICustomViewCallback mCustomViewCallback = null;
-        private ViewInsetListener m_inlist;
+        private ViewInsetListener mInsetListener;
 
         public bool KeepFullScreenOnUrlChange { get; set; }
 
@@ -72,20 +72,20 @@ namespace Zaldevo.Droid.Control
             mCustomViewCallback = null;
         }
 
-        public override void OnShowCustomView(View paramView, ICustomViewCallback paramCustomViewCallback)
+        public override void OnShowCustomView(View view, ICustomViewCallback callback)
         {
             if (mCustomView != null)
             {
-                paramCustomViewCallback.OnCustomViewHidden();
+                callback.OnCustomViewHidden();
                 OnHideCustomView();
                 return;
             }
 
-            m_inlist = new ViewInsetListener();
-            paramView.SetOnApplyWindowInsetsListener(m_inlist);
-            paramView.Tag = "CustomView";
-            mCustomView = paramView;
-            mCustomViewCallback = paramCustomViewCallback;
+            mInsetListener = new ViewInsetListener();
+            view.SetOnApplyWindowInsetsListener(mInsetListener);
+            view.Tag = "CustomView";
+            mCustomView = view;
+            mCustomViewCallback = callback;
             mOriginalSystemUiVisibility = Helper.CurrentActivity.Window.DecorView.SystemUiVisibility;
             mOriginalOrientation = Helper.CurrentActivity.RequestedOrientation;
             FitFullScreenView();

@@ -164,14 +164,14 @@ namespace Zaldevo.Droid.Control
                 if (scheme.Equals("http", StringComparison.InvariantCultureIgnoreCase) ||
                     scheme.Equals("https", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    return executeRequest(url);
+                    return ExecuteRequest(url);
                 }
             }
 
             return null;
         }
 
-        private WebResourceResponse executeRequest(string url)
+        private WebResourceResponse ExecuteRequest(string url)
         {
             URLConnection httpConnection = null;
             try

@@ -66,11 +66,11 @@ namespace Zaldevo.Droid.Control
             // next line throws.
             var view = inflater.Inflate(Droid.Resource.Layout.Progress, container, attachToRoot: true);
 
-            var ver = view.FindViewById<Android.Widget.TextView>(Droid.Resource.Id.Alert_SystemMsgView);
-            ver.Text = this.TextSource.GetText("Alert_SystemMsg");
+            var titleView = view.FindViewById<Android.Widget.TextView>(Droid.Resource.Id.Alert_SystemMsgView);
+            titleView.Text = this.TextSource.GetText("Alert_SystemMsg");
 
-            var errorView = view.FindViewById<Android.Widget.TextView>(Droid.Resource.Id.Alert_AlertMsgView);
-            errorView.Text = TextSource.GetText("Download");
+            var messageView = view.FindViewById<Android.Widget.TextView>(Droid.Resource.Id.Alert_AlertMsgView);
+            messageView.Text = TextSource.GetText("Download");
 
             _cancelbutton = view.FindViewById<Android.Widget.Button>(Droid.Resource.Id.Alert_CancelButton);
             _cancelbutton.Click += CancelButtonClick;

@@ -182,37 +182,37 @@ namespace Zaldevo.Droid.Linker
 
         public void Include(MvxSettings settings)
         {
-            var cacheSetitngs = new MvxSettings();
+            var i = new MvxSettings();
         }
 
         public void Include(MvxStringToTypeParser parser)
         {
-            var cacheSetitngs = new MvxStringToTypeParser();
+            var i = new MvxStringToTypeParser();
         }
 
         public void Include(MvxViewModelLoader loader)
         {
-            var cacheSetitngs = new MvxViewModelLoader(null);
+            var i = new MvxViewModelLoader(null);
         }
 
         public void Include(MvxViewModelViewLookupBuilder builder)
         {
-            var cacheSetitngs = new MvxViewModelViewLookupBuilder();
+            var i = new MvxViewModelViewLookupBuilder();
         }
 
         public void Include(MvxCommandCollectionBuilder builder)
         {
-            var cacheSetitngs = new MvxCommandCollectionBuilder();
+            var i = new MvxCommandCollectionBuilder();
         }
 
         public void Include(MvxStringDictionaryNavigationSerializer serializer)
         {
-            var cacheSetitngs = new MvxStringDictionaryNavigationSerializer();
+            var i = new MvxStringDictionaryNavigationSerializer();
         }
 
         public void Include(MvxChildViewModelCache cache)
         {
-            var cacheSetitngs = new MvxChildViewModelCache();
+            var i = new MvxChildViewModelCache();
         }
 
         /// <summary>

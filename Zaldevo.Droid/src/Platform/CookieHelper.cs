@@ -11,11 +11,11 @@ namespace Zaldevo.Droid.Platform
 {
     public class CookieHelper : ICookieHelper
     {
-        public void EnsureChannel(string urls)
+        public void EnsureChannel(string url)
         {
             var cookies = CookieManager.Instance;
 
-            var uri = new Uri(urls);
+            var uri = new Uri(url);
             var hostPart = uri.Host.Split('.');
             var domain = uri.Host;
             if (hostPart.Length >= 2)

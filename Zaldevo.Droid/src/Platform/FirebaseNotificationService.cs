@@ -121,7 +121,7 @@ namespace Zaldevo.Droid.Platform
         }
 
 
-        int getNotificationIcon(NotificationCompat.Builder notificationBuilder)
+        int GetNotificationIcon(NotificationCompat.Builder notificationBuilder)
         {
             if (((int) Build.VERSION.SdkInt) >= 21)
             {
@@ -132,9 +132,9 @@ namespace Zaldevo.Droid.Platform
             return Resource.Mipmap.AppIcon;
         }
 
-        public int EncodeIcon(string sval)
+        public int EncodeIcon(string iconName)
         {
-            switch (sval.ToLowerInvariant())
+            switch (iconName.ToLowerInvariant())
             {
                 case "casino":
                     return Resource.Drawable.NotificationCasinoIcon;

@@ -16,9 +16,9 @@ namespace Zaldevo.Droid.Views.Helpers
         /// under the invariant culture, so "Menu_Casino_Icon" and "menu_casino_icon" give the same
         /// drawable.
         /// </summary>
-        public static int EncodeIcon(string sval)
+        public static int EncodeIcon(string iconName)
         {
-            switch (sval.ToLowerInvariant())
+            switch (iconName.ToLowerInvariant())
             {
                 case "casino": return Resource.Drawable.casino;
                 case "deposit": return Resource.Drawable.deposit;

@@ -243,18 +243,18 @@ namespace Zaldevo.Droid.Views.Menu
 
         void Drawer_GroupExpand(object sender, ExpandableListView.GroupExpandEventArgs e)
         {
-            var expantableListView = (MvxExpandableListView)sender;
+            var expandableListView = (MvxExpandableListView)sender;
           
-            ((MenuItemViewModel)(expantableListView.ExpandableListAdapter as MvxExpandableListAdapter).GetRawGroup(e.GroupPosition)).Expanded = true;
-            _draweradapter.OnGroupExpand(expantableListView, e.GroupPosition);
+            ((MenuItemViewModel)(expandableListView.ExpandableListAdapter as MvxExpandableListAdapter).GetRawGroup(e.GroupPosition)).Expanded = true;
+            _draweradapter.OnGroupExpand(expandableListView, e.GroupPosition);
         }
 
         void Drawer_GroupCollapse(object sender, ExpandableListView.GroupCollapseEventArgs e)
         {
-            var expantableListView = (MvxExpandableListView)sender;
+            var expandableListView = (MvxExpandableListView)sender;
             
-            ((MenuItemViewModel)(expantableListView.ExpandableListAdapter as MvxExpandableListAdapter).GetRawGroup(e.GroupPosition)).Expanded = false;
-            _draweradapter.OnGroupCollapse(expantableListView, e.GroupPosition);
+            ((MenuItemViewModel)(expandableListView.ExpandableListAdapter as MvxExpandableListAdapter).GetRawGroup(e.GroupPosition)).Expanded = false;
+            _draweradapter.OnGroupCollapse(expandableListView, e.GroupPosition);
         }
 
         public bool OnGroupClick(ExpandableListView parent, View clickedView, int groupPosition, long id)
@@ -376,7 +376,7 @@ namespace Zaldevo.Droid.Views.Menu
         /// </summary>
         void SetDrawerHeaderHeight(int height, int background)
         {
-            var newHeight = dpToPx(height);
+            var newHeight = DpToPx(height);
 
             var animator = ValueAnimator.OfInt(_layout.Height, newHeight);
             animator.SetDuration(500);
@@ -408,7 +408,7 @@ namespace Zaldevo.Droid.Views.Menu
         /// Converts dp to pixels with the display density, rounded; for example 56 dp at density
         /// 2.75 gives 154 px.
         /// </summary>
-        private int dpToPx(int dp)
+        private int DpToPx(int dp)
         {
             var displayMetrics = new DisplayMetrics();
             Activity.WindowManager.DefaultDisplay.GetMetrics(displayMetrics);

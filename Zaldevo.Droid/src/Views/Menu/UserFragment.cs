@@ -373,7 +373,7 @@ namespace Zaldevo.Droid.Views.Menu
         /// </summary>
         void SetDrawerHeaderHeight(int height, int background)
         {
-            var newSize = dpToPx(height);
+            var newSize = DpToPx(height);
 
             var animator = ValueAnimator.OfInt(_layout.Height, newSize);
             animator.SetDuration(500);
@@ -381,9 +381,9 @@ namespace Zaldevo.Droid.Views.Menu
             {
                 int value = (int)animator.AnimatedValue;
                 //height animation
-                var lpTest = ((FrameLayout.LayoutParams)_mvxExpandableMenuLayout.LayoutParameters);
-                lpTest.SetMargins(0, value, 0, 0);
-                _mvxExpandableMenuLayout.LayoutParameters = lpTest;
+                var layParams = ((FrameLayout.LayoutParams)_mvxExpandableMenuLayout.LayoutParameters);
+                layParams.SetMargins(0, value, 0, 0);
+                _mvxExpandableMenuLayout.LayoutParameters = layParams;
 
                 var lp = (LinearLayout.LayoutParams)_layout.LayoutParameters;
                 lp.Height = value;
@@ -400,7 +400,7 @@ namespace Zaldevo.Droid.Views.Menu
 
 
 
-        int dpToPx(int dp)
+        int DpToPx(int dp)
         {
             DisplayMetrics displayMetrics = new DisplayMetrics();
             Activity.WindowManager.DefaultDisplay.GetMetrics(displayMetrics);
