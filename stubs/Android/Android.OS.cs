@@ -28,6 +28,9 @@ public class Bundle : Java.Lang.Object
 
 public enum BuildVersionCodes
 {
+    JellyBean = 16,
+    Kitkat = 19,
+    Lollipop = 21,
     R = 30,
 }
 

@@ -68,14 +68,13 @@ namespace Zaldevo.Droid.Platform
         void SendNotification(string title, string messageBody, string url, string iconname)
         {
             Android.Util.Log.Info("Zaldevo NS", $"SendNotification");
-            var context = this;
             var notificationBuilder = new NotificationCompat.Builder(this, Constants.CHANNEL_ID);
-            var largeIcon = BitmapFactory.DecodeResource(context.Resources, Resource.Mipmap.AppIcon);
+            var largeIcon = BitmapFactory.DecodeResource(Resources, Resource.Mipmap.AppIcon);
             Android.Util.Log.Info("Zaldevo NS", $"DecodeResource");
             if (!string.IsNullOrEmpty(iconname))
             {
                 var resid = EncodeIcon(iconname);
-                largeIcon = BitmapFactory.DecodeResource(context.Resources, resid);
+                largeIcon = BitmapFactory.DecodeResource(Resources, resid);
             }
             Android.Util.Log.Info("Zaldevo NS", $"SetContent");
             notificationBuilder.SetContentTitle(title)
@@ -87,7 +86,7 @@ namespace Zaldevo.Droid.Platform
                 .SetAutoCancel(true)
                 .SetShowWhen(false);
 
-            var notificationManager = NotificationManagerCompat.From(context);
+            var notificationManager = NotificationManagerCompat.From(this);
             notificationManager.Notify(nid++, notificationBuilder.Build());
         }
 
@@ -100,7 +99,7 @@ namespace Zaldevo.Droid.Platform
             
             var intent = new Intent(this, typeof(SplashActivity));
             intent.AddFlags(ActivityFlags.SingleTop);
-            intent.PutExtra("tn", param);
+            intent.PutExtra(SplashActivity.NotificationExtra, param);
             return PendingIntent.GetActivity(this, nid, intent, PendingIntentFlags.OneShot);
         }
 
@@ -123,7 +122,7 @@ namespace Zaldevo.Droid.Platform
 
         int GetNotificationIcon(NotificationCompat.Builder notificationBuilder)
         {
-            if (((int) Build.VERSION.SdkInt) >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 int color = 0x008000;
                 notificationBuilder.SetColor(color);

@@ -101,11 +101,11 @@ namespace Zaldevo.Droid.Views.Main
 
             // Add JavaScript interface
             m_jsInterface = new NativeBridge(m_webViewAdapter);
-            m_webView.AddJavascriptInterface(m_jsInterface, "JSInterface");
+            m_webView.AddJavascriptInterface(m_jsInterface, NativeBridge.Name);
             m_webView.PageFinished += _webView_PageFinished;
 
 #if DEBUG
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
             {
                 Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
             }
@@ -159,31 +159,28 @@ namespace Zaldevo.Droid.Views.Main
 
             if ("setPlayerData".Equals(obj.Name, StringComparison.OrdinalIgnoreCase))
             {
-                JsonConvert.DeserializeObject<PlayerInfoWrapper>(obj.JsonData);
-                var playerInfoWrapper = ((JToken) obj.Data).ToObject<PlayerInfoWrapper>();
+                var playerInfoWrapper = obj.Data.ToObject<PlayerInfoWrapper>();
                 ViewModel.OnSetPlayerData(playerInfoWrapper?.playerData);
                 return;
             }
 
             if ("setNotificatios".Equals(obj.Name, StringComparison.OrdinalIgnoreCase))
             {
-                int count = ((JToken)obj.Data).Value<int>("notificationCount");
+                int count = obj.Data.Value<int>("notificationCount");
                 ViewModel.OnSetNotification(count);
                 return;
             }
 
             if ("setPlayerAccounts".Equals(obj.Name, StringComparison.OrdinalIgnoreCase))
             {
-                JsonConvert.DeserializeObject<PlayerInfo>(obj.JsonData);
-                var player = ((JToken)obj.Data).ToObject<PlayerInfo>();
+                var player = obj.Data.ToObject<PlayerInfo>();
                 ViewModel.OnSetAccounts(player?.PrimaryAccount, player?.Accounts);
                 return;
             }
 
             if ("setPlayerBonuses".Equals(obj.Name, StringComparison.OrdinalIgnoreCase))
             {
-                JsonConvert.DeserializeObject<PlayerInfo>(obj.JsonData);
-                var player2 = ((JToken) obj.Data).ToObject<PlayerInfo>();
+                var player2 = obj.Data.ToObject<PlayerInfo>();
                 ViewModel.OnSetBonuses(player2?.Bonuses, player2?.PlayerId);
             }
         }

@@ -146,7 +146,7 @@ namespace Zaldevo.Droid.Views.Menu
 
             // Version 16 is the first API level with EnableTransitionType and
             // SetAnimateParentHierarchy on LayoutTransition.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 // The mvxExpandableMenuLayout lookup assumes that layout declares its own
                 // LayoutTransition; only the frame gets one in code above.

@@ -126,7 +126,7 @@ namespace Zaldevo.Droid.Views.Menu
             // LayoutTransition.EnableTransitionType and SetAnimateParentHierarchy need API 16.
             // Both ViewGroups must already have a LayoutTransition; the header frame gets one
             // above, and a null transition on the menu layout would throw.
-            if ((int) Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 (view.FindViewById(Resource.Id.drawer_header_frame) as ViewGroup)
                     .LayoutTransition.EnableTransitionType(LayoutTransitionType.Changing);
