@@ -11,9 +11,8 @@ namespace Zaldevo.Core
         {
             if (u1 == null || u2 == null)
                 return false;
-            var res = Uri.Compare(u1, u2, UriComponents.Host | UriComponents.Path,
-                UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase);
-            return res == 0;
+            return Uri.Compare(u1, u2, UriComponents.Host | UriComponents.Path,
+                UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0;
         }
     }
 }

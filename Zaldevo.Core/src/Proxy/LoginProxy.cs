@@ -36,8 +36,7 @@ namespace Zaldevo.Core.Proxy
         /// </summary>
         public bool Login(string username, string password)
         {
-            var response = Call<bool>(new { username, password });
-            return response;
+            return Call<bool>(new { username, password });
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace Zaldevo.Core.Service
         {
             get
             {
-                return Data?.SecureId; ;
+                return Data?.SecureId;
             }
             set
             {

@@ -80,15 +80,13 @@ namespace Zaldevo.Droid.Control
             var max2 = 999999;
             if (_value.HasValue && !_hideValue)
             {
-                var th = _value.Value;
-                var t = th.ToString("F2");
+                var t = _value.Value.ToString("F2");
                 if (_value < max1)
                 {
                     _label.SetTextSize(Android.Util.ComplexUnitType.Sp, 9);
                 }
                 else if (_value <= max2)
                 {
-                    th = Math.Truncate(th);
                     _label.SetTextSize(Android.Util.ComplexUnitType.Sp, 8);
                 }
 

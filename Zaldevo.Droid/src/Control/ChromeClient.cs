@@ -150,8 +150,7 @@ namespace Zaldevo.Droid.Control
         {
             var rect = new Rect();
             Helper.CurrentActivity.Window.DecorView.GetWindowVisibleDisplayFrame(rect);
-            var navBarRightOfContent = Helper.CurrentActivity.Resources.DisplayMetrics.WidthPixels == rect.Bottom;            
-            return navBarRightOfContent;
+            return Helper.CurrentActivity.Resources.DisplayMetrics.WidthPixels == rect.Bottom;
         }
 
         public override bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)

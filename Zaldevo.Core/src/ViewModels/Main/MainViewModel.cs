@@ -300,7 +300,7 @@ namespace Zaldevo.Core.ViewModels.Main
                         var result = ManageAppService.ReSignIn().GetAwaiter().GetResult();
                         // The feed is fetched and the user marked authenticated even if sign-in
                         // did not succeed.
-                        var feedResult = ManageAppService.GetFeed().GetAwaiter().GetResult();                        
+                        ManageAppService.GetFeed().GetAwaiter().GetResult();                        
 
                         AppSession.IsAuthenticated = true;
 

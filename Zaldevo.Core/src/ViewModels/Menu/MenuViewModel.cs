@@ -505,8 +505,7 @@ namespace Zaldevo.Core.ViewModels.Menu
             var casinoMenu = _manageAppService.GetAppMenu();
             if (casinoMenu != null)
             {
-                var m = MenuHelper.CreateMenu(casinoMenu, _log);
-                Menu = m;
+                Menu = MenuHelper.CreateMenu(casinoMenu, _log);
             }
         }
         private void RefreshAccount()

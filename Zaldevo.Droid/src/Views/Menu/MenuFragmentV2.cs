@@ -233,9 +233,6 @@ namespace Zaldevo.Droid.Views.Menu
         void Drawer_ItemClick(object sender, ExpandableListView.ChildClickEventArgs e)
         {
             var expandableListView = (ExpandableListView)sender;
-            // itemId is computed but never read; selection uses the group and child positions.
-            long itemId = expandableListView.GetFlatListPosition(ExpandableListView.GetPackedPositionForChild(e.GroupPosition, e.ChildPosition));
-
             _draweradapter.CheckItem(expandableListView, e.GroupPosition, e.ChildPosition);
 
             (Activity as IDrawerActivity)?.DrawerLayout.CloseDrawers();

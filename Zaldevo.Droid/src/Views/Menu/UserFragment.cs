@@ -170,11 +170,8 @@ namespace Zaldevo.Droid.Views.Menu
         void ViewOnLayoutChange(object sender, View.LayoutChangeEventArgs e)
         {
             //this event can be called multiple times, assure about to double set background height
-            var headerHeight = _drawerHeaderFrame.LayoutParameters.Height;
-            // The background height always follows the measured height of its parent LinearLayout;
-            // the value read from the header frame's layout parameters is overwritten and never
-            // used.
-            headerHeight = (_drawerBackgroundImage.Parent as LinearLayout).Height;
+            // The background height always follows the measured height of its parent LinearLayout.
+            var headerHeight = (_drawerBackgroundImage.Parent as LinearLayout).Height;
             // Layout changes fire repeatedly, and RequestLayout triggers another pass, so the
             // height is only written when it differs; without this check the layout could loop.
             if (_drawerBackgroundImage.LayoutParameters.Height != headerHeight)
@@ -206,11 +203,7 @@ namespace Zaldevo.Droid.Views.Menu
         void Drawer_ItemClick(object sender, ExpandableListView.ChildClickEventArgs e)
 
         {
-            // The packed position and flat index are computed but not used; CheckItem works from
-            // group and child positions directly.
             var expListView = (ExpandableListView)sender;
-            var packedPosition = ExpandableListView.GetPackedPositionForChild(e.GroupPosition, e.ChildPosition);
-            var index = expListView.GetFlatListPosition(packedPosition);  
             // The drawer is closed only after the adapter has marked the child, so the checked
             // state is set before the section opens.
             _drawerAdapter.CheckItem(expListView, e.GroupPosition, e.ChildPosition);
