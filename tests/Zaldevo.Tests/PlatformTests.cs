@@ -24,7 +24,7 @@ using Zaldevo.Droid.Views.Main;
 
 namespace Zaldevo.Tests
 {
-    public class PlatformJobTests : Phone
+    public class PlatformTests : Phone
     {
         [Fact]
         public async Task Responsible_gaming_event_is_recorded_for_the_signed_in_player()
@@ -147,7 +147,7 @@ namespace Zaldevo.Tests
         }
     }
 
-    public class UpdateJobTests : Phone
+    public class UpdateTests : Phone
     {
         protected override string DataFile
         {

@@ -5,7 +5,7 @@ using Zaldevo.Core.Service;
 
 namespace Zaldevo.Tests
 {
-    public class StartJobTests : Phone
+    public class StartTests : Phone
     {
         [Fact]
         public void Start_opens_the_main_container_with_menus_and_the_hub_page()

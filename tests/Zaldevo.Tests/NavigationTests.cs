@@ -13,7 +13,7 @@ using Zaldevo.Droid.Views.Menu;
 
 namespace Zaldevo.Tests
 {
-    public class NavigationJobTests : Phone
+    public class NavigationTests : Phone
     {
         private const string Root = "http://127.0.0.1:5080/";
         private static readonly HttpClient Http = new HttpClient { BaseAddress = new System.Uri(Root) };

@@ -11,7 +11,7 @@ using Zaldevo.Droid.Views.Main;
 
 namespace Zaldevo.Tests
 {
-    public class AccountJobTests : Phone
+    public class AccountTests : Phone
     {
         private const string Alice = "4b7d2c1e-8a3f-4e65-9d10-2f6c8b1a7e01";
         private const string Subscribe = "page setNotification {\"context\":\"c1\",\"selected\":true,\"tagValue\":\"sport\",\"key1\":\"news\",\"key2\":\"football\",\"data\":\"d1\",\"ttl\":60}";
