@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -161,15 +160,17 @@ namespace Zaldevo.Tests
         }
 
         /// <summary>
-        /// Runs then on the first main looper turn that shows the view (call on the main thread).
+        /// Taps OK on the update question and, in the same main looper turn, shows the download
+        /// dialog and hands it to then, so the download cannot end and close it first.
         /// </summary>
-        private static void WhenShown(string id, System.Action<Android.Views.View> then, int turns = 500)
+        private static void TapUpdate(System.Action<Android.Views.View> then)
         {
-            var view = AndroidDevice.FindView(id);
-            if (view != null)
-                then(view);
-            else if (turns > 0)
-                SynchronizationContext.Current.Post(_ => WhenShown(id, then, turns - 1), null);
+            AndroidDevice.RunOnMain(() =>
+            {
+                AndroidDevice.Tap("Alert_OKButton");
+                ((MainContainerActivity)AndroidDevice.TopActivity).SupportFragmentManager.ExecutePendingTransactions();
+                then(AndroidDevice.FindView("Alert_ProgressBar"));
+            });
         }
 
         [Fact]
@@ -177,11 +178,7 @@ namespace Zaldevo.Tests
         {
             Assert.Contains("\"Update\"", Wait("\"Update\""));
             ProgressBar bar = null;
-            AndroidDevice.RunOnMain(() =>
-            {
-                AndroidDevice.Tap("Alert_OKButton");
-                WhenShown("Alert_ProgressBar", v => bar = (ProgressBar)v);
-            });
+            TapUpdate(v => bar = (ProgressBar)v);
             Assert.DoesNotContain("== dialog", Do("screen"));
             Assert.Equal(100, bar.Progress);
             var intent = AndroidDevice.SentIntents.Single();
@@ -191,14 +188,10 @@ namespace Zaldevo.Tests
             Boot();
             Wait("\"Update\"");
             string during = null;
-            AndroidDevice.RunOnMain(() =>
+            TapUpdate(v =>
             {
-                AndroidDevice.Tap("Alert_OKButton");
-                WhenShown("Alert_ProgressBar", v =>
-                {
-                    during = AndroidDevice.DumpScreen();
-                    AndroidDevice.Tap("Alert_CancelButton");
-                });
+                during = AndroidDevice.DumpScreen();
+                AndroidDevice.Tap("Alert_CancelButton");
             });
             Assert.DoesNotContain("== dialog", Do("screen"));
             Assert.Contains("ProgressBar", during);
